@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DreamWorks;
-using ExcelForUnity.Runtime;
 using Newtonsoft.Json;
 using Velrezo;
 using UnityEngine;

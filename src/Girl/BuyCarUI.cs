@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
-using static UnityEngine.GraphicsBuffer;
 
 namespace Girl
 {

@@ -1,5 +1,4 @@
 using Girl;
-using GameplayIngredients;
 using Newtonsoft.Json;
 using Velrezo;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Velrezo;
-using static Velrezo.GameEntry;
 using UnityEngine;
 using System;
 

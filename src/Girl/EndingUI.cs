@@ -3,7 +3,6 @@ using Velrezo;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Velrezo.UI;
 
 
 namespace Girl

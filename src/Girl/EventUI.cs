@@ -1,5 +1,4 @@
 using Velrezo;
-using Velrezo.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,7 +7,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Debug = UnityEngine.Debug;
 using UniRx;
-using static UnityEngine.UI.CanvasScaler;
 
 namespace Girl
 {

@@ -1,6 +1,5 @@
 using Velrezo;
 using UnityEngine;
-using UnityEngine.SubsystemsImplementation;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 

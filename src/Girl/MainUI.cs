@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Velrezo;
-using Velrezo.Localisation;
-using Velrezo.Redpoint;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Velrezo;
-using Velrezo.Localisation;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Velrezo;
-using Velrezo.Localisation;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -4,7 +4,6 @@ namespace Girl
     using Velrezo;
     using UniRx;
     using UnityEngine;
-    using UnityEngine.SceneManagement;
     using UnityEngine.UI;
 
     /// <summary>

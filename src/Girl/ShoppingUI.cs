@@ -1,11 +1,9 @@
 using DG.Tweening;
-using JetBrains.Annotations;
 using System.Linq;
 using TMPro;
 using Velrezo;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using UnityEngine.AddressableAssets;
