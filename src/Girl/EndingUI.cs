@@ -74,9 +74,9 @@ namespace Girl
             endingDiscription.text = conf.Discription;
             // EndingBook[endingCode] holds the player's four stats for that ending.
             EQCount.text = "情商: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][0];
-            IQCount.text = "知识: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][1];
-            charmCount.text = "魅力: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][2];
-            loveCount.text = "好感: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][3];
+            IQCount.text = "知识: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][3];
+            charmCount.text = "魅力: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][1];
+            loveCount.text = "好感: " + playerPresenter.PlayerInfo.Value.EndingBook[endingCode][2];
         }
 
         protected override void AfterShow()

@@ -319,7 +319,7 @@ namespace Girl
                         {
                             // Requires a child named "EndDialog" with a Text below it, otherwise
                             // it throws.
-                            oneLine += $"{index} 结局{ending.Ending}:{ending.transform.Find("EndDialog").GetComponentInChildren<Text>().text}\n";
+                            oneLine += $"{index} 结局{ending.Ending}:{ending.transform.Find("EndDialog").GetComponentInChildren<Text>(true).text}\n";
                         }
 
                         if (popup != null)

@@ -128,16 +128,16 @@ namespace Girl
             PlayerInfo.Value.GameDay++;
             TryAddStamina(100, out error);
             PlayerInfo.Save();
+            var storageItem = Game.StorageManager.GetOrCreate<BonusInfo>();
+            storageItem.Value.haveBonus = true;
+            storageItem.Save();
             Game.EventManager.Publish<PlayerGameDayEventArgs>(null);
-            // A day counter above 7 ends the game and skips the daily bonus.
+            // A day counter above 7 ends the game, whose reset drops the daily bonus again.
             if (GetGameDay() > 7)
             {
                 Game.PresenterManager.Get<GameEndPresenter>().GameEnding();
                 return true;
             }
-            var storageItem = Game.StorageManager.GetOrCreate<BonusInfo>();
-            storageItem.Value.haveBonus = true;
-            storageItem.Save();
             return true;
         }
 

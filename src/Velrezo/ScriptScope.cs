@@ -47,7 +47,6 @@ namespace Velrezo
         {
             // Resets the engine's counters so limits apply afresh to the next script run.
             this._engine.ResetCallStack();
-            this._engine.ResetMemoryUsage();
             this._engine.ResetStatementsCount();
             this._engine.ResetTimeoutTicks();
         }
