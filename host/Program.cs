@@ -35,6 +35,7 @@ while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
                     foreach (var (root, path) in Named(Player.Roots))
                         if (root.activeSelf)
                             Show(root, path);
+                    Console.WriteLine();
                     break;
                 case "click":
                     Player.Click(go);
