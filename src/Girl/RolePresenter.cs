@@ -206,11 +206,12 @@ namespace Girl
             equipInfo.Level++;
 
             // A level change can satisfy other outfits' conditions, so every record is re-checked
-            // here. Those unlocks save, while the level itself is never saved in this method.
+            // here.
             foreach(var item in RoleInfo.Value.EquipDct.Values)
             {
                 TryUnlockEquip(item.Id, out error);
             }
+            RoleInfo.Save();
 
             Game.EventManager.Publish(GameEventArgs<EquipUpgradeEventArgs>.EventId, ReferencePool.Take<EquipUpgradeEventArgs>());
 
