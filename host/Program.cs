@@ -108,7 +108,7 @@ static void Show(GameObject go, string path)
     void Add<T>(Func<T, string> f) where T : Component
     {
         var c = go.GetComponent<T>();
-        if (c != null)
+        if (c != null && f(c) != "")
             info.Add(f(c));
     }
     string Quote(string s) => "\"" + s?.Replace("\n", " | ") + "\"";
@@ -117,6 +117,7 @@ static void Show(GameObject go, string path)
     Add<TMP_InputField>(c => "input " + Quote(c.text));
     Add<Slider>(c => "slider " + c.value.ToString("0.##", CultureInfo.InvariantCulture));
     Add<Button>(c => c.interactable ? "[button]" : "[button off]");
+    Add<Image>(c => c.sprite != null ? "<" + c.sprite.name + ">" : "");
     var kids = Children(go).Where(c => c.activeSelf).ToList();
     if (kids.Any(c => c.name.StartsWith("RedDot")))
         info.Add("(red dot)");

@@ -1,8 +1,8 @@
+using System;
+using Velrezo;
+
 namespace Girl
 {
-    using System;
-    using Velrezo;
-
     /// <summary>
     /// Study and housework give stars once their ready time in BonusInfo has passed, then wait an
     /// interval (minutes, from ConstantsConfig). The table bonus comes with each new day and is
