@@ -277,6 +277,7 @@ namespace Girl.Tests
             Assert.Equal("情商: 10", Text("UIManager/EndingUI/ending/EQCount"));
             Assert.Equal("变成妹子第1天", Text("UIManager/ResourceUI/titleText"));
             Assert.Equal("7", Text(Main + "nextDayBtn/RemainDay"));
+            Assert.False(Active(Main + "bonusBtn/flear"));
             Assert.Equal(10, Presenter<PlayerPresenter>().GetIQ());
             Assert.Equal("1020", Stars());
             Player.Run(1f);

@@ -181,6 +181,22 @@ namespace Girl.Tests
         };
 
         [Fact]
+        public void The_daily_ad_limits_reset_once_on_the_first_launch_of_a_new_day()
+        {
+            var info = Presenter<PlayerPresenter>().PlayerInfo;
+            info.Value.Today = DateTime.Now.AddDays(-1);
+            info.Value.AdLifeLimit = 3;
+            info.Save();
+            Boot();
+            info = Presenter<PlayerPresenter>().PlayerInfo;
+            Assert.Equal(0, info.Value.AdLifeLimit);
+            info.Value.AdLifeLimit = 3;
+            info.Save();
+            Boot();
+            Assert.Equal(3, Presenter<PlayerPresenter>().PlayerInfo.Value.AdLifeLimit);
+        }
+
+        [Fact]
         public void Everything_saved_comes_back_after_a_restart()
         {
             var player = Presenter<PlayerPresenter>();

@@ -156,6 +156,8 @@ namespace Girl.Tests
             Assert.Equal(("变成妹子第1天", "1000", "10"), (Text("UIManager/ResourceUI/titleText"), Stars(), Text("UIManager/ResourceUI/lifeButton/lifeText")));
             Assert.Equal((1f, 0.1f), (Find("UIManager/PlayerStatusUI/staminaSlider").GetComponent<Slider>().value,
                 Find("UIManager/PlayerStatusUI/IQSlider").GetComponent<Slider>().value));
+            Presenter<PlayerPresenter>().TryAddEQ(5, out _);
+            Assert.Equal("15", Text("UIManager/PlayerStatusUI/EQSlider/EQText"));
             var dress = Row(Closet, "连衣裙");
             for (int i = 0; i < 4; i++)
                 Tap(dress, "Unlocked");
@@ -250,6 +252,7 @@ namespace Girl.Tests
             Assert.Equal((false, 1), (bc.BuyCarInfo.Value.HaveGame, bc.TradeInfo.Value.ADRoundCount));
             Assert.True(Active(Car + "startBtn") && !Active(Car + "restartBtn"));
             Assert.False(Find(Car + "taobaoBtn").GetComponent<Button>().interactable);
+            Assert.False(Saved<BuyCarInfo>().HaveGame);
 
             // start again: starting money and its ad top-up, then a restart
             Click(Car + "startBtn");

@@ -488,6 +488,7 @@ namespace Girl
         public void OnGameOver()
         {
             BuyCarInfo.Value.HaveGame = false;
+            BuyCarInfo.Save();
             Game.EventManager.Publish(this, ReferencePool.Take<BuyCarOverEventArgs>());
         }
 

@@ -138,8 +138,8 @@ namespace Girl
             PlayerInfo.Save();
 
             // Run data is reset only after the ending and the passed flag are saved.
-            Game.PresenterManager.Get<PlayerPresenter>().ResetPlayerData();
             Game.PresenterManager.Get<BonusPresenter>().ResetBounsData();
+            Game.PresenterManager.Get<PlayerPresenter>().ResetPlayerData();
             Game.PresenterManager.Get<TaskPresenter>().ResetTaskData();
             Game.PresenterManager.Get<LevelPresenterBase>().ResetLevelData();
 

@@ -52,13 +52,13 @@ namespace Girl
                 PlayerInfo.Save();
             }
 
-            // Resets the daily ad limits on the first launch of a later calendar day. Today is not
-            // updated here, so this repeats on every later launch.
+            // Resets the daily ad limits on the first launch of a later calendar day.
             if (DateTime.Now.Date > PlayerInfo.Value.Today)
             {
                 PlayerInfo.Value.AdStartLimit = 0;
                 PlayerInfo.Value.AdLifeLimit = 0;
                 PlayerInfo.Value.AdStaminaLimit = 0;
+                PlayerInfo.Value.Today = DateTime.Now;
                 PlayerInfo.Save();
             }
 

@@ -32,11 +32,11 @@ namespace Girl
             // Labels are written from the sliders' change events, so setting a slider value in
             // Refresh also updates its text. If the value does not change, the label is not
             // rewritten.
-            staminaSlider.onValueChanged.AddListener((float value) => { staminaText.text = (value * 100).ToString(); });
-            charmSlider.onValueChanged.AddListener((float value) => { charmText.text = (value * 100).ToString(); });
-            EQSlider.onValueChanged.AddListener((float value) => { EQText.text = (value * 100).ToString(); });
-            loveSlider.onValueChanged.AddListener((float value) => { loveText.text = (value * 100).ToString(); });
-            IQSlider.onValueChanged.AddListener((float value) => { IQText.text = (value * 100).ToString(); });
+            staminaSlider.onValueChanged.AddListener((float value) => { staminaText.text = (value * 100).ToString("0"); });
+            charmSlider.onValueChanged.AddListener((float value) => { charmText.text = (value * 100).ToString("0"); });
+            EQSlider.onValueChanged.AddListener((float value) => { EQText.text = (value * 100).ToString("0"); });
+            loveSlider.onValueChanged.AddListener((float value) => { loveText.text = (value * 100).ToString("0"); });
+            IQSlider.onValueChanged.AddListener((float value) => { IQText.text = (value * 100).ToString("0"); });
             playerPresenter = Game.PresenterManager.Get<PlayerPresenter>();
         }
 
