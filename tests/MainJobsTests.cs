@@ -238,6 +238,7 @@ namespace Girl.Tests
             PlayLevel1(0, "Ending1");
             Assert.Equal("", Text(Level + "Ending1/Score/RewardText"));
             Assert.False(Active(Level + "Ending1/Score/SuccessBtn"));
+            Assert.True(Active(Level + "Ending1/Score/FailBtn"));
             Assert.Equal("1050", Stars());
             Assert.Equal("7", Text("UIManager/ResourceUI/lifeButton/lifeText"));
             Click(Level + "Ending1/Score/CloseBtn");

@@ -44,7 +44,7 @@ namespace Girl
         /// <summary>
         /// Reports the ending (0-based); OnEndingCB grants its reward once and returns the level's
         /// config, or null when nothing was given. The running ending item shows the reward and
-        /// success or fail; the script goes on at step index.
+        /// success (stars given) or fail; the script goes on at step index.
         /// </summary>
         public void JumpEnding(int ending, int index)
         {
@@ -64,7 +64,7 @@ namespace Girl
 
             item.rewardText.text = text;
             item.successBtn.gameObject.SetActive(reward != null && reward.Num > 0);
-            item.failBtn.gameObject.SetActive(reward != null && reward.Num <= 0);
+            item.failBtn.gameObject.SetActive(reward == null || reward.Num <= 0);
         }
 
         private void RunStep(int index)

@@ -14,8 +14,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct DownloadStatus
     {
         public long TotalBytes, DownloadedBytes;
@@ -27,16 +25,17 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal Func<object> load;
         internal object result;
-        internal AsyncOperationStatus status;
+        internal bool done;
         internal bool released;
         internal readonly List<(object key, Action run)> completed = new();
-        internal bool IsDone => status != AsyncOperationStatus.None;
+        internal bool IsDone => done;
 
         internal void Complete()
         {
             if (IsDone) return;
-            try { result = load(); status = AsyncOperationStatus.Succeeded; }
-            catch (Exception e) { status = AsyncOperationStatus.Failed; Debug.LogException(e); }
+            try { result = load(); }
+            catch (Exception e) { Debug.LogException(e); }
+            done = true;
             foreach (var c in completed.ToList()) Player.Try(c.run);
             completed.Clear();
         }
@@ -53,16 +52,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal readonly Operation op;
         internal AsyncOperationHandle(Operation op) => this.op = op;
         public bool IsDone => op.IsDone;
-        public AsyncOperationStatus Status => op.status;
-        public object Result => op.result;
-        public bool IsValid() => op != null && !op.released;
         public DownloadStatus GetDownloadStatus() => new() { IsDone = IsDone };
-        public object WaitForCompletion() { AddressableAssets.Addressables.Complete(op); return op.result; }
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var h = this; op.OnCompleted(value, () => value(h)); }
-            remove { op.completed.RemoveAll(c => Equals(c.key, value)); }
-        }
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;
         void IEnumerator.Reset() { }
@@ -73,7 +63,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal readonly Operation op;
         internal AsyncOperationHandle(Operation op) => this.op = op;
         public bool IsDone => op.IsDone;
-        public AsyncOperationStatus Status => op.status;
         public TObject Result => op.result is TObject r ? r : default;
         public bool IsValid() => op != null && !op.released;
         public TObject WaitForCompletion() { AddressableAssets.Addressables.Complete(op); return Result; }
@@ -141,7 +130,6 @@ namespace UnityEngine.AddressableAssets
             bool instantiateInWorldSpace = false, bool trackHandle = true) =>
             Start<GameObject>(() => Object.Instantiate((GameObject)Load(key.ToString(), typeof(GameObject)), parent, instantiateInWorldSpace));
 
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => handle.op.released = true;
         public static void Release(AsyncOperationHandle handle) => handle.op.released = true;
 
         // No remote content here: nothing to update, nothing to download.

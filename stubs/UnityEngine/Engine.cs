@@ -31,23 +31,14 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().Name})";
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                Cloner.CopyFields(so, copy, new Dictionary<Object, Object>());
-                copy.objName = so.objName + "(Clone)";
-                return (T)(Object)copy;
-            }
             var src = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             var root = Cloner.CloneTree(src, map);
@@ -144,12 +135,7 @@ namespace UnityEngine
         [NonSerialized] internal bool activeSelfValue = true;
         [NonSerialized] internal bool asset;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { Player.Register(this); }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             objName = name;
@@ -158,7 +144,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy =>
             !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -209,7 +194,6 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
     }
@@ -259,13 +243,6 @@ namespace UnityEngine
         {
             foreach (var c in children.ToList()) c.SetParent(null);
         }
-        public void SetSiblingIndex(int index)
-        {
-            if (parentValue == null) return;
-            parentValue.children.Remove(this);
-            parentValue.children.Insert(Math.Clamp(index, 0, parentValue.children.Count), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t.parentValue) if (t == p) return true;
@@ -303,16 +280,10 @@ namespace UnityEngine
             }
             return Player.Start(routine, this);
         }
-        public void StopCoroutine(Coroutine routine) => Player.StopCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) =>
-            Player.coroutines.Where(c => c.owner == this && c.routine == routine).ToList().ForEach(Player.StopCoroutine);
-        public void StopAllCoroutines() =>
-            Player.coroutines.Where(c => c.owner == this).ToList().ForEach(Player.StopCoroutine);
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
@@ -374,7 +345,6 @@ namespace UnityEngine
             FrameTick = null;
             frameCount = 0;
             Time.time = Time.deltaTime = 0;
-            Time.timeScale = 1;
             Application.dataPath = dataPath ?? Path.Combine(AppContext.BaseDirectory, "Assets");
             Application.persistentDataPath = persistentDataPath ?? Path.Combine(Environment.CurrentDirectory, "save");
             PlayerPrefs.Load();
@@ -384,7 +354,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime = 1f / 30)
         {
             frameCount++;
-            Time.deltaTime = deltaTime * Time.timeScale;
+            Time.deltaTime = deltaTime;
             Time.time += Time.deltaTime;
             AddressableAssets.Addressables.CompletePending();
             foreach (var b in behaviours.ToList())
@@ -421,7 +391,7 @@ namespace UnityEngine
 
         public static void Click(GameObject go)
         {
-            var data = new EventSystems.PointerEventData(null) { pointerPress = go };
+            var data = new EventSystems.PointerEventData(null);
             foreach (var h in go.GetComponents<EventSystems.IPointerClickHandler>())
                 Try(() => h.OnPointerClick(data));
         }
@@ -459,11 +429,7 @@ namespace UnityEngine
                     if (!b.awoken) { b.awoken = true; Call(b, "Awake"); }
                     if (go.activeInHierarchy && b.enabledValue && !b.onEnabled) { b.onEnabled = true; Call(b, "OnEnable"); }
                 }
-                if ((!go.activeInHierarchy || !b.enabledValue) && b.onEnabled)
-                {
-                    b.onEnabled = false;
-                    Call(b, "OnDisable");
-                }
+                if (!go.activeInHierarchy || !b.enabledValue) b.onEnabled = false;
                 if (!go.activeInHierarchy)
                     foreach (var c in coroutines.Where(c => c.owner == b).ToList()) StopCoroutine(c);
             }
@@ -495,7 +461,6 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour b)
             {
-                if (b.onEnabled) { b.onEnabled = false; Call(b, "OnDisable"); }
                 foreach (var co in coroutines.Where(co => co.owner == b).ToList()) StopCoroutine(co);
                 behaviours.Remove(b);
                 c.destroyed = true;
@@ -567,9 +532,6 @@ namespace UnityEngine
                     case WaitForSeconds w:
                         c.resumeAt = Time.time + w.seconds;
                         return;
-                    case Coroutine other:
-                        if (!other.done) c.stack.Push(WaitDone(other));
-                        continue;
                     case IEnumerator nested:
                         c.stack.Push(nested);
                         continue;
@@ -579,20 +541,15 @@ namespace UnityEngine
             }
         }
 
-        static IEnumerator WaitDone(Coroutine other)
-        {
-            while (!other.done) yield return null;
-        }
     }
 
     public static class Time
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1;
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -612,9 +569,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
     }
 
@@ -664,9 +619,7 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
     }
@@ -676,20 +629,8 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero => new(0, 0);
         public static Vector2 one => new(1, 1);
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
-        public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
-        public override bool Equals(object o) => o is Vector2 v && v == this;
-        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
@@ -698,32 +639,10 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
-        public static Vector3 zero => new(0, 0, 0);
         public static Vector3 one => new(1, 1, 1);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
-        public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
-        public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-        public override bool Equals(object o) => o is Vector3 v && v == this;
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
-    }
-
-    [Serializable]
-    public struct Color
-    {
-        public float r, g, b, a;
-        public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static Color white => new(1, 1, 1);
-        public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-        public static bool operator !=(Color x, Color y) => !(x == y);
-        public override bool Equals(object o) => o is Color c && c == this;
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
     }
 
     [Serializable]
@@ -732,7 +651,7 @@ namespace UnityEngine
         public int left, right, top, bottom;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { MiddleLeft }
 
     /// <summary>Missing art: a blank placeholder with a name.</summary>
     public sealed class Sprite : Object { }
@@ -753,7 +672,6 @@ namespace UnityEngine
         // Nothing is heard: a clip plays for its length (0 for the blank placeholders), a looping one until stopped.
         public bool isPlaying => playing && !paused && clip != null && (loop || Time.time < startedAt + clip.length);
         public void Play() { playing = true; paused = false; startedAt = Time.time; }
-        public void Stop() { playing = false; paused = false; }
         public void Pause() => paused = true;
     }
 

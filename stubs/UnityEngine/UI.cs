@@ -46,7 +46,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke()
         {
@@ -59,8 +58,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0)
         {
             InvokePersistent(new object[] { arg0 });
@@ -84,7 +81,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public GameObject pointerPress { get; set; }
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -99,7 +95,6 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        public Color color = Color.white;
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -163,26 +158,22 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public float verticalNormalizedPosition = 1;
     }
 
     // Layout groups are plain data: no layout is computed.
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding = new();
-        public TextAnchor childAlignment;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public Vector2 cellSize = new(100, 100), spacing;
     }
 }
 
@@ -202,9 +193,7 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new();
-        public OnChangeEvent onValueChanged = new();
         string current = "";
 
         public string text
@@ -215,7 +204,6 @@ namespace TMPro
                 value ??= "";
                 if (current == value) return;
                 current = value;
-                onValueChanged.Invoke(value);
             }
         }
     }
