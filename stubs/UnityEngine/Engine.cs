@@ -49,7 +49,7 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        public static void Destroy(Object obj, float t = 0) { if (obj != null) Player.destroyQueue.Add(obj); }
+        public static void Destroy(Object obj) { if (obj != null) Player.destroyQueue.Add(obj); }
         public static void DontDestroyOnLoad(Object target) { }
     }
 
@@ -418,7 +418,7 @@ namespace UnityEngine
             foreach (var t in go.GetComponentsInChildren<Transform>(true)) Sync(t.go);
         }
 
-        // Brings the behaviours of one object in line with its activeInHierarchy (Awake, OnEnable, OnDisable).
+        // Brings the behaviours of one object in line with its activeInHierarchy (Awake, OnEnable).
         internal static void Sync(GameObject go)
         {
             if (go.asset) return;
