@@ -108,9 +108,5 @@ namespace Velrezo
         /// </summary>
         protected IDisposable RegisterTimer(float delay, float interval, Action<long> onTick) =>
             GameContext.Current.AddTimer(delay, interval, onTick);
-
-        protected void Log(object message) => Debug.Log(message);
-
-        protected void LogError(object message) => Debug.LogError(message);
     }
 }
