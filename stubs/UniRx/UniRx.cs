@@ -102,16 +102,8 @@ namespace UniRx
     public static class MainThreadDispatcher
     {
         // Runs the action at the next frame tick.
-        public static void Post(Action<object> action, object state)
-        {
-            Action<float> tick = null;
-            tick = _ =>
-            {
-                Player.FrameTick -= tick;
-                action(state);
-            };
-            Player.FrameTick += tick;
-        }
+        public static void Post(Action<object> action, object state) =>
+            Observable.Timer(TimeSpan.Zero).Subscribe(_ => action(state));
 
         public static Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(routine);
     }

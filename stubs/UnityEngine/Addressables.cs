@@ -25,17 +25,16 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal Func<object> load;
         internal object result;
-        internal bool done;
+        internal bool IsDone;
         internal bool released;
         internal readonly List<(object key, Action run)> completed = new();
-        internal bool IsDone => done;
 
         internal void Complete()
         {
             if (IsDone) return;
             try { result = load(); }
             catch (Exception e) { Debug.LogException(e); }
-            done = true;
+            IsDone = true;
             foreach (var c in completed.ToList()) Player.Try(c.run);
             completed.Clear();
         }

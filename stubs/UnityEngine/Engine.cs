@@ -291,7 +291,6 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new();
         internal MonoBehaviour owner;
         internal float resumeAt;
@@ -336,7 +335,7 @@ namespace UnityEngine
 
         public static void Reset(string dataPath = null, string persistentDataPath = null)
         {
-            foreach (var go in objects.Where(o => o.transform.parent == null).ToList()) DestroyNow(go);
+            foreach (var go in Roots) DestroyNow(go);
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
@@ -459,14 +458,13 @@ namespace UnityEngine
 
         static void DestroyComponent(Component c)
         {
+            c.destroyed = true;
             if (c is MonoBehaviour b)
             {
                 foreach (var co in coroutines.Where(co => co.owner == b).ToList()) StopCoroutine(co);
                 behaviours.Remove(b);
-                c.destroyed = true;
                 if (b.awoken) Call(b, "OnDestroy");
             }
-            c.destroyed = true;
             if (c is Animation a) animations.Remove(a);
         }
 
@@ -497,7 +495,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(IEnumerator routine, MonoBehaviour owner)
         {
-            var c = new Coroutine { routine = routine, owner = owner };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);

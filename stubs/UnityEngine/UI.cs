@@ -196,15 +196,6 @@ namespace TMPro
         public SubmitEvent onEndEdit = new();
         string current = "";
 
-        public string text
-        {
-            get => current;
-            set
-            {
-                value ??= "";
-                if (current == value) return;
-                current = value;
-            }
-        }
+        public string text { get => current; set => current = value ?? ""; }
     }
 }
