@@ -13,25 +13,10 @@ namespace Girl.Tests
         const string Main = "UIManager/MainUI/";
         const string Level = "UIManager/Home/Level1(Clone)/ScriptManager/Content/";
 
-        static string Stars() => Text("UIManager/ResourceUI/startButton/startText");
-
         static string Warning() => Text("UIManager/WarnningPopupUI/panel/tips(Clone)/Text");
 
         /// <summary>The shown children of a node whose names start with prefix, in order.</summary>
-        static List<GameObject> Items(string path, string prefix)
-        {
-            var t = Find(path).transform;
-            return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject)
-                .Where(g => g.name.StartsWith(prefix) && g.activeSelf).ToList();
-        }
-
-        static void Tap(GameObject go)
-        {
-            Player.Click(go);
-            Player.Run(0.5f);
-        }
-
-        static bool Dot(string path) => Find(path).transform.Find("RedDot(Clone)")?.gameObject.activeSelf == true;
+        static List<GameObject> Items(string path, string prefix) => Rows(path).Where(g => g.name.StartsWith(prefix)).ToList();
 
         void NextDay()
         {
@@ -107,11 +92,11 @@ namespace Girl.Tests
         {
             Click(Main + "nextDayBtn");
             Assert.Equal("体力低于50方可进入下一天", Warning());
-            Assert.False(Dot(Main + "nextDayBtn"));
+            Assert.False(Dot(Find(Main + "nextDayBtn")));
             Assert.False(Active(Main + "bonusBtn/flear"));
             Presenter<PlayerPresenter>().TryAddStamina(-50, out _);
             Player.Run(1f);
-            Assert.True(Dot(Main + "nextDayBtn"));
+            Assert.True(Dot(Find(Main + "nextDayBtn")));
             Click(Main + "nextDayBtn");
             Assert.Equal("变成妹子第2天", Text("UIManager/ResourceUI/titleText"));
             Assert.Equal("6", Text(Main + "nextDayBtn/RemainDay"));
@@ -175,7 +160,7 @@ namespace Girl.Tests
         public void Job08_the_level_list_shows_titles_endings_locks_and_red_dots()
         {
             Player.Run(1f);
-            Assert.True(Dot(Main + "homeBtn"));
+            Assert.True(Dot(Find(Main + "homeBtn")));
             Click(Main + "homeBtn");
             var items = Items("UIManager/Home/levelScrollView/content", "levelItem");
             Assert.Equal(2, items.Count);

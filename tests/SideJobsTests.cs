@@ -12,60 +12,8 @@ using Xunit;
 
 namespace Girl.Tests
 {
-    /// <summary>Taps on nodes that share a name (list rows) and reads of the saved database.</summary>
-    public abstract class SideTest : GameTest
-    {
-        protected const string Closet = "UIManager/ClosetUI/closetContent";
-        protected const string Series = "UIManager/ClosetUI/seriesScrollView/seriesContent";
-        protected const string Car = "UIManager/BuyCarUI/";
-
-        /// <summary>The shown children of a node, in order.</summary>
-        protected static List<GameObject> Rows(string path)
-        {
-            var t = Find(path).transform;
-            return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).Where(g => g.activeSelf).ToList();
-        }
-
-        /// <summary>The shown row holding a text or a sprite of that name.</summary>
-        protected static GameObject Row(string path, string name) => Rows(path).Single(r =>
-            r.GetComponentsInChildren<Text>(true).Any(t => t.text == name) ||
-            r.GetComponentsInChildren<Image>(true).Any(i => i.sprite != null && i.sprite.name == name));
-
-        protected static void Tap(GameObject go, string child = null)
-        {
-            go = child == null ? go : go.transform.Find(child).gameObject;
-            Assert.True(go.activeInHierarchy, go.name + " is not shown");
-            Player.Click(go);
-            Player.Run(0.5f);
-        }
-
-        protected static string Text(GameObject go, string child) => go.transform.Find(child).GetComponent<Text>().text;
-
-        protected static string Sprite(string path) => Find(path).GetComponent<Image>().sprite?.name;
-
-        protected static bool Dot(GameObject go) =>
-            Enumerable.Range(0, go.transform.childCount).Any(i => go.transform.GetChild(i).name == "RedDot(Clone)" && go.transform.GetChild(i).gameObject.activeSelf);
-
-        protected static bool Warned(string message) =>
-            Shown("WarnningPopupUI") && Rows("UIManager/WarnningPopupUI/panel").Any(r => Text(r, "Text") == message);
-
-        protected static bool Shown(string ui) => Find("UIManager").transform.Find(ui)?.gameObject.activeSelf == true;
-
-        protected static string Stars() => Text("UIManager/ResourceUI/startButton/startText");
-
-        protected static string Stamina() => Text("UIManager/PlayerStatusUI/staminaSlider/staminaText");
-
-        /// <summary>An item as the database holds it now.</summary>
-        protected T Saved<T>(string table = null) where T : class, new()
-        {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(SaveDir, "GameData.db"));
-            return JsonConvert.DeserializeObject<T>(db.ExecuteScalar<string>($"SELECT Json FROM \"{table ?? typeof(T).Name}\" WHERE Id = 1"),
-                LocalStorageItem<T>.SerializerSettings);
-        }
-    }
-
     /// <summary>Jobs 12 to 22, each through the taps a player (or a caller) makes.</summary>
-    public class SideJobsTests : SideTest
+    public class SideJobsTests : GameTest
     {
         [Fact]
         public void Job12_closet_outfits_upgrade_unlock_buy_wear_and_series()

@@ -9,7 +9,7 @@ namespace Girl.Tests
     /// The rules under jobs 12, 13, 17, 18 and 21: trading, the car unlock rule, item series and unlock
     /// scripts, and a repeated ad request.
     /// </summary>
-    public class TradeRulesTests : SideTest
+    public class TradeRulesTests : GameTest
     {
         /// <summary>A trading game with this money, storage and held goods, saved.</summary>
         BuyCarPresenter Trade(int money, int capacity, int sellId, int sellPrice, params CarInfo[] held)
