@@ -177,7 +177,7 @@ namespace Girl.Tests
             // rounds through the venues, events with options, an extra round through an ad, game over
             string[] venues = { "taobaoBtn", "pinxixiBtn", "ababaBtn", "pifaBtn" };
             var gains = new Dictionary<string, int> { ["路边捡钱"] = 500, ["车被剐蹭"] = -300, ["老板请客"] = 1000 };
-            int events = 0;
+            int events = 0, specials = 0;
             for (int i = 0; i < 40 && bc.BuyCarInfo.Value.HaveGame; i++)
             {
                 if (Shown("BuySourceUI"))
@@ -187,6 +187,12 @@ namespace Girl.Tests
                     Assert.Equal(5, bc.Round);
                 }
                 Click(Car + venues[(bc.TradeInfo.Value.CurrStateId + 1) % 4]);
+                var special = bc.Sells.FirstOrDefault(s => s.Level is 0 or 4);
+                if (special != null)
+                {
+                    Assert.Equal(bc.GoodsConfs.First(c => c.Id == special.Id).Price[special.Level].Description, Text(Car + "message"));
+                    specials++;
+                }
                 if (Shown("EventUI"))
                 {
                     int money = bc.Money;
@@ -196,7 +202,7 @@ namespace Girl.Tests
                     events++;
                 }
             }
-            Assert.True(events > 0, "no event in 25 rounds");
+            Assert.True(events > 0 && specials > 0, "no event or no special price in 25 rounds");
             Assert.Equal((false, 1), (bc.BuyCarInfo.Value.HaveGame, bc.TradeInfo.Value.ADRoundCount));
             Assert.True(Active(Car + "startBtn") && !Active(Car + "restartBtn"));
             Assert.False(Find(Car + "taobaoBtn").GetComponent<Button>().interactable);
@@ -206,7 +212,7 @@ namespace Girl.Tests
             Click(Car + "startBtn");
             Assert.Equal(("2000", "0/2"), (Text("UIManager/InitMoneyUI/moneyText"), Text("UIManager/InitMoneyUI/addMoneyBtn")));
             Click("UIManager/InitMoneyUI/addMoneyBtn");
-            Assert.Equal("3000", Text("UIManager/InitMoneyUI/moneyText"));
+            Assert.Equal(("3000", "1/2"), (Text("UIManager/InitMoneyUI/moneyText"), Text("UIManager/InitMoneyUI/addMoneyBtn")));
             Click("UIManager/InitMoneyUI/startBtn");
             Click(Car + "restartBtn");
             Click("UIManager/RestartBuyCarUI/confirmBtn");

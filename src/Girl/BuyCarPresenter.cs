@@ -572,9 +572,8 @@ namespace Girl
             // success callback.
             AdsManager.Instance.LoadVideo(Advertise.AdsStart, () =>
             {
-                AddMoney(constantsConfig.AddMoney);
-
                 TradeInfo.Value.AdMoneyCount++;
+                AddMoney(constantsConfig.AddMoney);
                 TradeInfo.Save();
             }, error => { Game.UIManager.Show<WarnningPopupUI, string>(error); });
             return true;

@@ -326,7 +326,8 @@ namespace Girl
 
         protected void ReceiveMessage(object send, GameEventArgs e)
         {
-
+            ChangePriceEventArgs args = e as ChangePriceEventArgs;
+            message.GetComponent<Text>().text = args.Message;
         }
 
         /// <summary>
