@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 using Velrezo;
 using Xunit;
@@ -194,6 +195,16 @@ namespace Girl.Tests
             info.Save();
             Boot();
             Assert.Equal(3, Presenter<PlayerPresenter>().PlayerInfo.Value.AdLifeLimit);
+        }
+
+        [Fact]
+        public void Storage_knows_its_tables_and_a_stored_key_is_read_back()
+        {
+            Assert.True(Game.StorageManager.Exists("PlayerInfo"));
+            Assert.False(Game.StorageManager.Exists("NeverMade"));
+            PlayerPrefs.SetString("Local", JsonConvert.SerializeObject(new PlayerInfo { GameDay = 3 }, LocalStorageItem<PlayerInfo>.SerializerSettings));
+            new LocalStorageItem<PlayerInfo>("Local").Save();
+            Assert.Equal(3, new LocalStorageItem<PlayerInfo>("Local").Value.GameDay);
         }
 
         [Fact]

@@ -35,6 +35,8 @@ namespace Velrezo
 
         public LocalStorageItem(string key) {
             Key = key;
+            if (!IsNullOrEmpty)
+                data = JsonConvert.DeserializeObject<T>(PlayerPrefs.GetString(Key), SerializerSettings);
         }
         
         

@@ -27,7 +27,7 @@ namespace Velrezo
             _connection = new SQLiteConnection(dbPath + "/" + DatabaseName, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
         }
 
-        public Boolean Exists(String name) => this._connection.GetTableInfo(name) != null;
+        public Boolean Exists(String name) => this._connection.GetTableInfo(name).Count > 0;
 
         /// <summary>
         /// Get or Create DataEntity based on TypeName.
