@@ -144,6 +144,20 @@ namespace Girl.Tests
         }
 
         [Theory]
+        [InlineData(2, "{\"Conditions\":\"EQClamp(30,100)&CharmClamp(30,100)\"}")]
+        [InlineData(1, "{\"Priority\":-1}")]
+        public void An_ending_needs_every_part_joined_by_and_and_may_rank_below_zero(int id, string change)
+        {
+            var role = Presenter<PlayerPresenter>().RoleInfo;
+            (role.Value.EQ, role.Value.Charm) = (30, 10);
+            role.Save();
+            var endings = Presenter<GameEndPresenter>();
+            JsonConvert.PopulateObject(change, endings.EndingConfs.Single(e => e.Id == id));
+            endings.GameEnding();
+            Assert.Equal(new[] { 1 }, Presenter<PlayerPresenter>().PlayerInfo.Value.EndingBook.Keys);
+        }
+
+        [Theory]
         [InlineData("S>=100", true)]
         [InlineData("S>100", false)]
         [InlineData("E=11", true)]
@@ -159,6 +173,41 @@ namespace Girl.Tests
             (role.EQ, role.Charm, role.Love, role.IQ) = (11, 12, 13, 14);
             var choice = Player.Instantiate("Levels/Level1.prefab").GetComponentInChildren<ConversationItemController>(true);
             Assert.Equal(holds, choice.Check(condition));
+        }
+
+        [Fact]
+        public void A_level_that_fails_to_load_leaves_the_next_play_allowed()
+        {
+            var home = Presenter<HomePresenter>();
+            var conf = home.levelsConf[0];
+            var asset = conf.LevelAsset;
+            JsonConvert.PopulateObject("{\"LevelAsset\":\"Levels/Missing.prefab\"}", conf);
+            Assert.True(home.TryGotoPlay(conf.Id, null, out _));
+            Player.Run(0.5f);
+            JsonConvert.PopulateObject(JsonConvert.SerializeObject(new { LevelAsset = asset }), conf);
+            Assert.True(home.TryGotoPlay(conf.Id, null, out var error), error);
+        }
+
+        [Fact]
+        public void An_ending_step_run_again_completes_only_the_new_run()
+        {
+            var ending = Player.Instantiate("Levels/Level1.prefab").GetComponentInChildren<EndingItemController>(true);
+            int first = 0, second = 0;
+            ending.RunAction(() => first++);
+            ending.RunAction(() => second++);
+            ending.closeBtn.onClick.Invoke();
+            Assert.Equal((0, 1), (first, second));
+        }
+
+        [Fact]
+        public void A_chat_line_names_its_speaker_by_the_whole_icon_name()
+        {
+            var level = Player.Instantiate("Levels/Level1.prefab");
+            level.SetActive(true);
+            var chat = level.GetComponentInChildren<ChatItemControler>(true);
+            chat.speakerIcon = new Sprite { name = "Xiaoming" };
+            chat.RunAction(null);
+            Assert.Equal("Xiaoming", chat.transform.Find("SpeakerName").GetComponent<UnityEngine.UI.Text>().text);
         }
 
         [Fact]

@@ -151,6 +151,10 @@ namespace Girl.Tests
             Assert.Equal((max - 1).ToString(), num.text);
             Find(shop + "slider").GetComponent<Slider>().value = 0.5f;
             Assert.Equal(Mathf.RoundToInt(0.5f * max).ToString(), num.text);
+            num.text = "";
+            num.onEndEdit.Invoke("");
+            Click(shop + "addBtn");
+            Assert.Equal("1", num.text);
             num.text = "2";
             num.onEndEdit.Invoke("2");
             Click(shop + "addBtn");
@@ -277,6 +281,12 @@ namespace Girl.Tests
             Click("UIManager/MainUI/nextDayBtn");
             Player.Run(1);
             Assert.False(Dot(Find("UIManager/MainUI/nextDayBtn")));
+            Click("UIManager/PlayerDecoration/bedroomBtn");
+            Assert.True(Dot(Row(Closet, "星空画")), "picture to buy");
+            Game.UIManager.Close<ClosetUI>();
+            Game.UIManager.Show<ClosetUI>();
+            Click("UIManager/PlayerDecoration/bedroomBtn");
+            Assert.True(Dot(Row(Closet, "星空画")), "again after the closet was closed");
         }
 
         [Fact]
@@ -335,10 +345,15 @@ namespace Girl.Tests
             Directory.CreateDirectory(dir);
             try
             {
+                var log = new StringWriter();
+                var stderr = Console.Error;
+                Console.SetError(log);
                 game.StartCoroutine(Run("network", game.CheckNetworkStatus()));
                 game.StartCoroutine(Run("remote", game.InitializeRemoteAsset()));
                 game.StartCoroutine(Run("dialog", Presenter<LevelPresenterBase>().LoadAllDialog()));
                 Player.Run(1);
+                Console.SetError(stderr);
+                Assert.Contains("预加载大小:0", log.ToString());
                 Assert.Equal(new[] { "dialog", "network", "remote" }, done.OrderBy(n => n));
                 Assert.True(Game.onNetwork);
                 Assert.False(Active("Game(Clone)/Preloader/NetworkTips"));

@@ -257,9 +257,12 @@ namespace Girl
             ATRewardedVideo.Instance.loadVideoAd(placementId, new Dictionary<string, string>());
             var time = Time.time;
             // Time.time is scaled game time. If waiting starts at 3.0, it gives up once the time
-            // passes 13.0, and it never advances while Time.timeScale is 0.
-            yield return new WaitUntil(() => loadedAds.Contains(placementId) || (Time.time - time) > 10);
+            // passes 13.0, and it never advances while Time.timeScale is 0. A request that a
+            // failure callback has already ended stops the wait; its fail has been reported.
+            yield return new WaitUntil(() => loadedAds.Contains(placementId) || !advertiseDict.ContainsKey(placementId) || (Time.time - time) > 10);
             Game.UIManager.Close<AdsLoadingUI>();
+            if (!advertiseDict.ContainsKey(placementId))
+                yield break;
             if (!loadedAds.Contains(placementId))
             {
                 // Frees the id for a retry; the caller's fail callback is not called here. A load

@@ -69,7 +69,7 @@ namespace Girl
             chatText.text = dailog;
 
             if (speaker != SpeakerType.System)
-                speakerName.text = speakerIcon.name.TrimEnd('.', 'p', 'n', 'g');
+                speakerName.text = System.Text.RegularExpressions.Regex.Replace(speakerIcon.name, @"\.png$", "");
 
             // The prefab is laid out for one side. For Other, each part is re-anchored to the
             // top-left and its x offset is mirrored.

@@ -203,6 +203,11 @@ namespace Girl
                 if (furnitureDct.ContainsKey(info.Id))
                 {
                     StartCoroutine(RefreshFurnitureItem(furnitureDct[info.Id], info));
+                    // RemoveRedDot took the dots when the closet closed, so they go back here.
+                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id].Find("Unlocked"), "升级家具" + info.Id);
+                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], "解锁家具" + info.Id);
+                    if (!info.isBuy)
+                        Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], "买家具" + info.Id);
                     continue;
                 }
 
@@ -247,12 +252,11 @@ namespace Girl
                     StartCoroutine(RefreshFurnitureItem(item, info));
                     furnitureDct.Add(info.Id, item);
 
-                    // Furniture red dots are added only when the node is created, not in
-                    // InitRedDot. The key is a fixed prefix plus the id, e.g. "升级家具" + 12.
+                    // Furniture red dots are added here and when an existing node is refreshed,
+                    // not in InitRedDot. The key is a fixed prefix plus the id, e.g. "升级家具" + 12.
                     Game.RedDotSystem.AddRedDot(item.Find("Unlocked"), "升级家具" + info.Id); // 衣柜升级家具红点
                     Game.RedDotSystem.AddRedDot(item, "解锁家具" + info.Id); // 衣柜解锁家具红点
-                    // The buy dot is added only for furniture not yet bought when the node is
-                    // created.
+                    // The buy dot is added only for furniture not yet bought.
                     if (!info.isBuy)
                         Game.RedDotSystem.AddRedDot(item, "买家具" + info.Id); // 衣柜买家具红点
                 }

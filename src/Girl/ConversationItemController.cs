@@ -80,6 +80,9 @@ namespace Girl
 
                 conversation.onClick.AddListener(() =>
                 {
+                    // Hides the choice list at the first click, so no second choice is posted
+                    // while the chat line loads. The buttons are kept but not destroyed.
+                    this.gameObject.SetActive(false);
                     AsyncOperationHandle<GameObject> handle = Addressables.InstantiateAsync("Component/ChatItem.prefab",
                            scriptManager.GetComponent<ScriptManager>().scroll.content, false);
                     handle.Completed += (result) =>
@@ -94,9 +97,6 @@ namespace Girl
                         // already moved when OnComplete fires.
                         scriptManager.GetComponent<ScriptManager>().JumpTo(Conversations[index].JumpTo);
                         chatItem.RunAction(OnComplete);
-                        // Hides the choice list once a choice is posted. The buttons are kept but
-                        // not destroyed.
-                        this.gameObject.SetActive(false);
                     };
                 });
             }

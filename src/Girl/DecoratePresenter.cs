@@ -166,7 +166,7 @@ namespace Girl
             //遍历检查所有家具解锁
             foreach (var item in FurnitureInfo.Value.FurnitureDct.Values)
             {
-                TryUnlockFurniture(item.Id, out error);
+                TryUnlockFurniture(item.Id, out _);
             }
             FurnitureInfo.Save();
             Game.EventManager.Publish(GameEventArgs<FurnitureUpgradeEventArgs>.EventId, ReferencePool.Take<FurnitureUpgradeEventArgs>());

@@ -26,8 +26,10 @@ namespace Girl
             this.gameObject.SetActive(true);
             scriptManager.JumpEnding(Ending - 1, index - 1);
 
-            // Listeners are added on each call, so running this twice makes one click invoke
-            // OnComplete more than once.
+            // The listeners of an earlier run go first, so one click completes only this run.
+            closeBtn.onClick.RemoveAllListeners();
+            successBtn.onClick.RemoveAllListeners();
+            failBtn.onClick.RemoveAllListeners();
             closeBtn.onClick.AddListener(() =>
             {
                 OnComplete?.Invoke();

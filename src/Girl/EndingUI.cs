@@ -135,7 +135,7 @@ namespace Girl
                     item.SetParent(content);
                     // The scale is reset after reparenting so each item keeps unit scale under
                     // content.
-                    item.localScale = Vector2.one;
+                    item.localScale = Vector3.one;
                     item.Find("Mask").SetActive(false);
 
                     item.Find<Text>("EQText").text = $"情商: {data[conf.Id][0]}";
@@ -154,7 +154,7 @@ namespace Girl
                 {
                     var item = itemsPool[i];
                     item.SetParent(content);
-                    item.localScale = Vector2.one;
+                    item.localScale = Vector3.one;
                     item.Find("Mask").SetActive(true);
                 }
             }

@@ -122,7 +122,7 @@ namespace Girl
         public IEnumerator InitializeRemoteAsset()
         {
             Debug.Log("检查更新");
-            AsyncOperationHandle<List<string>> upCatalog = Addressables.CheckForCatalogUpdates();
+            AsyncOperationHandle<List<string>> upCatalog = Addressables.CheckForCatalogUpdates(false);
             yield return upCatalog;
             // An invalid handle ends remote setup quietly, skipping initialization and download
             // altogether.
@@ -130,6 +130,7 @@ namespace Girl
             {
                 yield break;
             }
+            Addressables.Release(upCatalog);
             Debug.Log("加载更新");
             AsyncOperationHandle initializeOperation = Addressables.InitializeAsync();
             yield return initializeOperation;
@@ -156,6 +157,7 @@ namespace Girl
                 Addressables.Release(downloadDependencies);
                 Debug.Log("加载完了");
             }
+            Addressables.Release(getDownloadSize);
         }
         AsyncOperationHandle downloadDependencies;
 

@@ -70,8 +70,7 @@ namespace Girl
 
         /// <summary>
         /// Conditions are split on '&amp;', and each part is run on its own. An ending is added
-        /// once for every part that passes, so any one passing part is enough and the same ending
-        /// can appear more than once.
+        /// once, when every part passes.
         /// </summary>
         public void GameEnding()
         {
@@ -79,26 +78,23 @@ namespace Girl
             List<EndingConfData> results = new List<EndingConfData>();
             foreach (var item in EndingConfs)
             {
-                foreach (var exp in item.Conditions.Split('&'))
+                try
                 {
-                    try
-                    {
+                    foreach (var exp in item.Conditions.Split('&'))
                         ScriptScope.Execute(exp);
-                        Log($"满足结局{item.Name}");
-                        results.Add(item);
-                    }
-                    catch (System.Exception e)
-                    {
-                        Log(e.Message);
-                    }
+                    Log($"满足结局{item.Name}");
+                    results.Add(item);
+                }
+                catch (System.Exception e)
+                {
+                    Log(e.Message);
                 }
             }
             //匹配结局
             var ends = new List<EndingConfData>();
-            // Only the highest Priority among the matches is kept. Because maxPritory starts at 0,
-            // endings with a negative priority are kept only when nothing at 0 or above matches,
-            // and ties are broken at random.
-            int maxPritory = 0;
+            // Only the highest Priority among the matches is kept, a negative one too, and ties
+            // are broken at random.
+            int maxPritory = int.MinValue;
             foreach (var item in results)
             {
                 if (maxPritory > item.Priority) continue;

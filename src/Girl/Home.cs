@@ -36,7 +36,7 @@ namespace Girl
             base.BeforeClose();
             for (int i = 0; i < itemsPool.Count; i++)
             {
-                var node = itemsPool[i];
+                var node = itemsPool[i].Find("StartBtn");
                 Game.RedDotSystem.RemoveRedDot(node);
             }
         }

@@ -108,15 +108,16 @@ namespace Girl
                 return null;
             LevelDatas[idx].Ending[endingCode] = true;
             var playerP = Game.PresenterManager.Get<PlayerPresenter>();
-            // The same variable receives each call's error, so only the last stat call's message
-            // survives to the popup.
+            // Each stat call gives its own error, and the first one that is not empty goes to the
+            // popup.
             var error = string.Empty;
-            playerP.TryAddStart(LevelDatas[idx].ConfData.Rewards[endingCode].Num, out error);
-            playerP.TryAddStamina(LevelDatas[idx].ConfData.Rewards[endingCode].Stamina, out error);
-            playerP.TryAddEQ(LevelDatas[idx].ConfData.Rewards[endingCode].EQ, out error);
-            playerP.TryAddCharm(LevelDatas[idx].ConfData.Rewards[endingCode].Charm, out error);
-            playerP.TryAddLove(LevelDatas[idx].ConfData.Rewards[endingCode].Love, out error);
-            playerP.TryAddIQ(LevelDatas[idx].ConfData.Rewards[endingCode].IQ, out error);
+            playerP.TryAddStart(LevelDatas[idx].ConfData.Rewards[endingCode].Num, out var startError);
+            playerP.TryAddStamina(LevelDatas[idx].ConfData.Rewards[endingCode].Stamina, out var staminaError);
+            playerP.TryAddEQ(LevelDatas[idx].ConfData.Rewards[endingCode].EQ, out var eqError);
+            playerP.TryAddCharm(LevelDatas[idx].ConfData.Rewards[endingCode].Charm, out var charmError);
+            playerP.TryAddLove(LevelDatas[idx].ConfData.Rewards[endingCode].Love, out var loveError);
+            playerP.TryAddIQ(LevelDatas[idx].ConfData.Rewards[endingCode].IQ, out var iqError);
+            error = new[] { startError, staminaError, eqError, charmError, loveError, iqError }.FirstOrDefault(e => !string.IsNullOrEmpty(e)) ?? error;
             if (!string.IsNullOrEmpty(error))
                 Game.UIManager.Show<WarnningPopupUI, string>(error);
             Debug.Log($"{idx} {LevelDatas[idx].ConfData.Id} {endingCode}  {LevelDatas[idx].ConfData.Rewards[endingCode].Num}");
@@ -162,18 +163,18 @@ namespace Girl
             var asset = levelsConf.FirstOrDefault(c => c.Id == levelLd).LevelAsset;
             IEnumerator func()
             {
-                // IsLoading is set only once the coroutine first runs. If instantiation fails
-                // afterwards it stays true and later calls are refused.
+                // IsLoading is set only once the coroutine first runs, and cleared once the load
+                // has come back, so a failed instantiation does not refuse later calls.
                 IsLoading = true;
                 var handle = Addressables.InstantiateAsync(asset, parent, false, true);
                 yield return handle;
+                IsLoading = false;
                 var scriptM = handle.Result.Find<ScriptManager>("ScriptManager");
                 scriptM.OnNextStepCB += OnNextStep;
                 scriptM.OnEndingCB += OnEnding;
                 handle.Result.SetActive(true);
                 Game.AudioManager.GetGroup<BGMGroup>().Pause();
                 Game.AudioManager.GetGroup<BGMGroup>().Play("Resources/title.mp3");
-                IsLoading = false;
             }
 
             // Only catches exceptions raised synchronously by StartCoroutine. Failures inside the
@@ -334,6 +335,7 @@ namespace Girl
                 }
 
                 AddTxtTextByFileStream(conf.Id.ToString(), allLine);
+                GameObject.Destroy(handle.Result);
             }
         }
 

@@ -39,8 +39,9 @@ namespace Girl
         protected override void AfterShow()
         {
             base.AfterShow();
-            Refresh();
+            // Subscribed before Refresh, which may close the popup and so unsubscribe at once.
             Game.EventManager.Subscribe(FinishDailyTaskEventArgs.EventId, GetTaskRewardEventCB);
+            Refresh();
         }
 
         protected override void BeforeClose()

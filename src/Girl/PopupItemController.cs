@@ -33,13 +33,13 @@ namespace Girl
         public void RunAction(System.Action OnComplete)
         {
             Debug.Log("执行 PopupItemController");
+            click = false;
             gameObject.SetActive(true);
             content.text = dialog;
             IEnumerator WaitForClickAndClose()
             {
                 yield return new WaitUntil(() => !anim.isPlaying);
-                // The click flag is never reset, so a second RunAction on the same instance closes
-                // again without waiting for a new click.
+                // The click flag is reset by each RunAction, so every run waits for its own click.
                 yield return new WaitUntil(() => click);
                 gameObject.SetActive(false);
                 OnComplete?.Invoke();

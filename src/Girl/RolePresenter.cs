@@ -209,7 +209,7 @@ namespace Girl
             // here.
             foreach(var item in RoleInfo.Value.EquipDct.Values)
             {
-                TryUnlockEquip(item.Id, out error);
+                TryUnlockEquip(item.Id, out _);
             }
             RoleInfo.Save();
 

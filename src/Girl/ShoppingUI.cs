@@ -254,14 +254,14 @@ namespace Girl
         }
 
         /// <summary>
-        /// Non-numeric input is ignored and leaves the field as typed; numbers above the buy or
-        /// held maximum are cut down to it.
+        /// An empty or non-numeric field counts as 0; numbers above the buy or held maximum are
+        /// cut down to it.
         /// </summary>
         protected void OnEditNum(string value)
         {
             if (!int.TryParse(value, out var num))
             {
-                return;
+                num = 0;
             }
 
             if (isBuy)

@@ -131,9 +131,14 @@ namespace UnityEngine.AddressableAssets
 
         public static void Release(AsyncOperationHandle handle) => handle.op.released = true;
 
-        // No remote content here: nothing to update, nothing to download.
-        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true) =>
-            Start<List<string>>(() => new List<string>());
+        // No remote content here: nothing to update, nothing to download. An auto-released handle is
+        // released once it completes.
+        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true)
+        {
+            var handle = Start<List<string>>(() => new List<string>());
+            if (autoReleaseHandle) handle.op.OnCompleted(null, () => handle.op.released = true);
+            return handle;
+        }
         public static AsyncOperationHandle InitializeAsync() => Start<object>(() => null);
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) => Start<long>(() => 0L);
         public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false) =>
