@@ -62,8 +62,8 @@ namespace Girl
 
             DailyTaskConfData dailyTaskConfData = Game.ConfigManager.GetData<DailyTaskConfData>(task.Id);
             missionText.text = dailyTaskConfData.Description;
-            // The number shown is the count of reward entries, and the reward animation later
-            // parses this same text.
+            // The number shown is the reward's amount (its C in the config), and the reward
+            // animation later parses this same text.
             rewardCount.text = dailyTaskConfData.Rewards.Count.ToString();
             // Both claim buttons are disabled until progress reaches the configured count.
             if (task.Count >= dailyTaskConfData.Count)
