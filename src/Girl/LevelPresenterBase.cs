@@ -110,14 +110,13 @@ namespace Girl
             var playerP = Game.PresenterManager.Get<PlayerPresenter>();
             // Each stat call gives its own error, and the first one that is not empty goes to the
             // popup.
-            var error = string.Empty;
             playerP.TryAddStart(LevelDatas[idx].ConfData.Rewards[endingCode].Num, out var startError);
             playerP.TryAddStamina(LevelDatas[idx].ConfData.Rewards[endingCode].Stamina, out var staminaError);
             playerP.TryAddEQ(LevelDatas[idx].ConfData.Rewards[endingCode].EQ, out var eqError);
             playerP.TryAddCharm(LevelDatas[idx].ConfData.Rewards[endingCode].Charm, out var charmError);
             playerP.TryAddLove(LevelDatas[idx].ConfData.Rewards[endingCode].Love, out var loveError);
             playerP.TryAddIQ(LevelDatas[idx].ConfData.Rewards[endingCode].IQ, out var iqError);
-            error = new[] { startError, staminaError, eqError, charmError, loveError, iqError }.FirstOrDefault(e => !string.IsNullOrEmpty(e)) ?? error;
+            var error = new[] { startError, staminaError, eqError, charmError, loveError, iqError }.FirstOrDefault(e => !string.IsNullOrEmpty(e));
             if (!string.IsNullOrEmpty(error))
                 Game.UIManager.Show<WarnningPopupUI, string>(error);
             Debug.Log($"{idx} {LevelDatas[idx].ConfData.Id} {endingCode}  {LevelDatas[idx].ConfData.Rewards[endingCode].Num}");
