@@ -299,7 +299,7 @@ namespace Girl
             {
                 FurnitureInfo.Value.FurnitureDct[furnitureId].isBuy = FurnitureInfo.Value.FurnitureDct[decoConf.SeriesId].isBuy;
             }
-            Game.RedDotSystem.PublishEvent($"解锁家具{decoConf.SeriesId.ToString()}", bodyType: true);
+            Game.RedDotSystem.PublishEvent($"解锁家具{decoConf.SeriesId.ToString()}", on: true);
             FurnitureInfo.Save();
             return true;
         }

@@ -68,12 +68,12 @@ namespace Velrezo
 
         public void Save() {
             // A missing key reads as empty, so the comparison below never sees null.
-            var changed = PlayerPrefs.GetString(this.Key, String.Empty);
+            var stored = PlayerPrefs.GetString(this.Key, String.Empty);
             // A null Value serializes to the text null, so it is stored rather than deleted.
             var currentValue = JsonConvert.SerializeObject(this.Value, SerializerSettings);
             
             // Skips the write when the stored JSON already matches.
-            if(changed.Equals(currentValue)) return;
+            if(stored.Equals(currentValue)) return;
             
             PlayerPrefs.SetString(this.Key, currentValue);   
         }

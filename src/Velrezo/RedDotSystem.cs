@@ -11,7 +11,7 @@ namespace Velrezo
         void AddRedDot(Component node, string key);
         void RemoveRedDot(Component node);
         void HandleEvent(bool on, string key, int count = 0);
-        void PublishEvent(string key, int count = 0, bool bodyType = false);
+        void PublishEvent(string key, int count = 0, bool on = false);
     }
 
     /// <summary>
@@ -61,6 +61,6 @@ namespace Velrezo
                     dot.Dot.SetActive(on);
         }
 
-        public void PublishEvent(string key, int count = 0, bool bodyType = false) => HandleEvent(bodyType, key, count);
+        public void PublishEvent(string key, int count = 0, bool on = false) => HandleEvent(on, key, count);
     }
 }

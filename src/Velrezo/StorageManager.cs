@@ -16,15 +16,15 @@ namespace Velrezo
         {
             // In the editor the database goes under streaming assets; on devices it goes under the
             // persistent data path.
-            var dbPath = Application.isEditor
+            var dbFolder = Application.isEditor
                 ? Application.streamingAssetsPath
                 : Application.persistentDataPath;
 
-            if (!Directory.Exists(dbPath))
-                Directory.CreateDirectory(dbPath);
+            if (!Directory.Exists(dbFolder))
+                Directory.CreateDirectory(dbFolder);
 
             // ReadWrite with Create opens the file, or creates it on first run.
-            _connection = new SQLiteConnection(dbPath + "/" + DatabaseName, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
+            _connection = new SQLiteConnection(dbFolder + "/" + DatabaseName, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
         }
 
         public Boolean Exists(String name) => this._connection.GetTableInfo(name).Count > 0;
@@ -42,10 +42,7 @@ namespace Velrezo
 
             // Items are cached by name, so later calls return the same instance.
             if (!_items.ContainsKey(name))
-            {
-                var item = new SqliteStorageItem<T>(this._connection, name);
-                _items[name] = item;
-            }
+                _items[name] = new SqliteStorageItem<T>(this._connection, name);
 
             // This cast fails if the name was first used with a different T.
             return (IStorageItem<T>) _items[name];
@@ -63,9 +60,9 @@ namespace Velrezo
         /// </summary>
         public void SaveData<T>(Action<T> action, String name = null) where T : class, new()
         {
-            var data = this.GetOrCreate<T>(name);
-            action?.Invoke(data.Value);
-            data.Save();
+            var item = this.GetOrCreate<T>(name);
+            action?.Invoke(item.Value);
+            item.Save();
         }
     }
 }

@@ -18,11 +18,11 @@ namespace ExcelForUnity
             Skip(s, ref i);
             if (s[i] == '(' || s[i] == '[')
             {
-                bool obj = s[i] == '(';
-                JContainer c = obj ? new JObject() : new JArray();
-                for (i++, Skip(s, ref i); s[i] != (obj ? ')' : ']'); Skip(s, ref i))
+                bool isObject = s[i] == '(';
+                JContainer c = isObject ? new JObject() : new JArray();
+                for (i++, Skip(s, ref i); s[i] != (isObject ? ')' : ']'); Skip(s, ref i))
                 {
-                    if (obj)
+                    if (isObject)
                     {
                         int eq = s.IndexOf('=', i);
                         var key = s[i..eq].Trim();

@@ -214,11 +214,11 @@ namespace UnityEngine.AddressableAssets
                 foreach (JObject call in calls)
                 {
                     var go = (GameObject)Resolve(root, (string)call["ref"], typeof(GameObject));
-                    var s = (string)call["call"];
-                    var typeName = s.Substring(0, s.LastIndexOf('.'));
+                    var callName = (string)call["call"];
+                    var typeName = callName.Substring(0, callName.LastIndexOf('.'));
                     Object target = typeName == "GameObject" ? go
                         : go.comps.First(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
-                    ev.persistent.Add(new PersistentCall { target = target, method = s.Substring(s.LastIndexOf('.') + 1) });
+                    ev.persistent.Add(new PersistentCall { target = target, method = callName.Substring(callName.LastIndexOf('.') + 1) });
                 }
                 return ev;
             }
