@@ -68,8 +68,7 @@ namespace Girl
             // 100, 2 ad uses, AddCapacity 10 and limit 200 gives 170 - 100 = 70.
             var addCapacity = (Mathf.Clamp(buyCarPrestr.Capacity + 50 + buyCarPrestr.TradeInfo.Value.CapacityAdTime * constData.AddCapacity, 0, constData.CapacityLimit) - buyCarPrestr.Capacity);
             var price = GameMath.EaseExeToStr((addCapacity * constData.AddCapacityPrice).ToString());
-            var dialog = $"花{price}现金扩充{addCapacity}个仓库";
-            dialogText.text = dialog;
+            dialogText.text = $"花{price}现金扩充{addCapacity}个仓库";
             cashAddBtn.interactable = buyCarPrestr.Money >= addCapacity * constData.AddCapacityPrice;
         }
     }

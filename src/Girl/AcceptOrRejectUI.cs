@@ -72,11 +72,10 @@ namespace Girl
             if (e is BuyCarSucceesEventArgs)
             {
                 arg = e as BuyCarSucceesEventArgs;
-                var value = string.Empty;
                 var carConf = carPrestr.CarConfs.FirstOrDefault(i => i.Id == arg.CarId);
                 // An unknown car id gives a null name, so the message ends with no car name.
-                value = carConf?.Name;
-                Game.UIManager.Show<BuyCarCompleteUI, string>("我终于拥有了一辆" + value , false);
+                var carName = carConf?.Name;
+                Game.UIManager.Show<BuyCarCompleteUI, string>("我终于拥有了一辆" + carName , false);
             }
 
         }

@@ -239,7 +239,6 @@ namespace Girl
             // calls success.
             if (advertiseDict.ContainsKey(placementId))
             {
-                var wrapper = advertiseDict[placementId];
                 advertiseDict.Remove(placementId);
             }
 
@@ -255,11 +254,11 @@ namespace Girl
         {
             Game.UIManager.Show<AdsLoadingUI>(false);
             ATRewardedVideo.Instance.loadVideoAd(placementId, new Dictionary<string, string>());
-            var time = Time.time;
+            var startTime = Time.time;
             // Time.time is scaled game time. If waiting starts at 3.0, it gives up once the time
             // passes 13.0, and it never advances while Time.timeScale is 0. A request that a
             // failure callback has already ended stops the wait; its fail has been reported.
-            yield return new WaitUntil(() => loadedAds.Contains(placementId) || !advertiseDict.ContainsKey(placementId) || (Time.time - time) > 10);
+            yield return new WaitUntil(() => loadedAds.Contains(placementId) || !advertiseDict.ContainsKey(placementId) || (Time.time - startTime) > 10);
             Game.UIManager.Close<AdsLoadingUI>();
             if (!advertiseDict.ContainsKey(placementId))
                 yield break;

@@ -296,10 +296,10 @@ namespace Girl
             if (TradeInfo.Value.Round < 45 && level > -1)
             {
                 var index = UnityEngine.Random.Range(0, TradeInfo.Value.Sells.Count);
-                var temp = TradeInfo.Value.Sells[index];
-                var conf = GoodsConfs.FirstOrDefault(i => i.Id == temp.Id);
-                temp.Price = UnityEngine.Random.Range(conf.Price[level].Min, conf.Price[level].Max);
-                temp.Level = level;
+                var specialOffer = TradeInfo.Value.Sells[index];
+                var conf = GoodsConfs.FirstOrDefault(i => i.Id == specialOffer.Id);
+                specialOffer.Price = UnityEngine.Random.Range(conf.Price[level].Min, conf.Price[level].Max);
+                specialOffer.Level = level;
                 Game.EventManager.Publish(this, ReferencePool.Take<ChangePriceEventArgs>(m =>
                 {
                     m.Message = conf.Price[level].Description;
@@ -325,9 +325,9 @@ namespace Girl
             // Needs at least six goods configs. Each pick is removed, so the six ids are distinct.
             for (int i = 0; i < 6; i++)
             {
-                var temp = UnityEngine.Random.Range(0, idList.Count);
-                selectList.Add(idList[temp]);
-                idList.RemoveAt(temp);
+                var pickIndex = UnityEngine.Random.Range(0, idList.Count);
+                selectList.Add(idList[pickIndex]);
+                idList.RemoveAt(pickIndex);
             }
 
             return selectList;
@@ -341,16 +341,16 @@ namespace Girl
                 return 0;
             }
 
-            var numberOfRepositories = Items.Sum(i => i.Count);
-            var maxNumberOfRepositories = Capacity - numberOfRepositories;
-            if (maxNumberOfRepositories <= 0)
+            var usedCapacity = Items.Sum(i => i.Count);
+            var freeCapacity = Capacity - usedCapacity;
+            if (freeCapacity <= 0)
             {
                 return 0;
             }
 
             // Limited by both money and free space. Money 1000, price 300 and 2 free slots gives
             // min(3, 2) = 2.
-            return Mathf.Min(Money / buyItem.Price, maxNumberOfRepositories);
+            return Mathf.Min(Money / buyItem.Price, freeCapacity);
         }
 
         public bool TryBuyItem(int buyId, int count, out string error)
@@ -394,16 +394,16 @@ namespace Girl
                 // the new price, or Price.Length if none does.
                 item.Price = (item.Price * item.Count + cost) / (item.Count + count);
                 item.Count += count;
-                var temp = 0;
-                for (; temp < conf.Price.Length; temp++)
+                var tier = 0;
+                for (; tier < conf.Price.Length; tier++)
                 {
-                    if (item.Price <= conf.Price[temp].Max)
+                    if (item.Price <= conf.Price[tier].Max)
                     {
                         break;
                     }
                 }
 
-                item.Level = temp;
+                item.Level = tier;
             }
 
             TradeInfo.Save();
@@ -452,20 +452,20 @@ namespace Girl
             // Each expansion adds 50 plus AddCapacity per earlier expansion, capped at
             // CapacityLimit. With Capacity 100, two earlier expansions, AddCapacity 10 and limit
             // 200: min(170, 200) - 100 = 70.
-            var num = Mathf.Clamp(TradeInfo.Value.Capacity + 50 +
+            var addCapacity = Mathf.Clamp(TradeInfo.Value.Capacity + 50 +
                                   TradeInfo.Value.CapacityAdTime * ConstantsConfig.AddCapacity,
                 0, ConstantsConfig.CapacityLimit) - TradeInfo.Value.Capacity;
             if (!isAd)
             {
-                if (Money < num * ConstantsConfig.AddCapacityPrice)
+                if (Money < addCapacity * ConstantsConfig.AddCapacityPrice)
                 {
                     return;
                 }
 
-                TradeInfo.Value.Money -= num * ConstantsConfig.AddCapacityPrice;
+                TradeInfo.Value.Money -= addCapacity * ConstantsConfig.AddCapacityPrice;
             }
 
-            TradeInfo.Value.Capacity += num;
+            TradeInfo.Value.Capacity += addCapacity;
             // Counts paid and ad expansions alike, so both grow the next step.
             TradeInfo.Value.CapacityAdTime++;
             TradeInfo.Save();
@@ -542,18 +542,18 @@ namespace Girl
             }
         }
 
-        protected void AddMoney(int num, bool isPercent = false)
+        protected void AddMoney(int amount, bool isPercent = false)
         {
-            Debug.Log($"AddMoney {num} {isPercent}");
+            Debug.Log($"AddMoney {amount} {isPercent}");
             if (isPercent)
             {
-                // Percent of current money. With 250 and num 10, 25 is added. The total is floored
+                // Percent of current money. With 250 and amount 10, 25 is added. The total is floored
                 // at 0 below.
-                TradeInfo.Value.Money += Mathf.RoundToInt(TradeInfo.Value.Money * num / 100f);
+                TradeInfo.Value.Money += Mathf.RoundToInt(TradeInfo.Value.Money * amount / 100f);
             }
             else
             {
-                TradeInfo.Value.Money += num;
+                TradeInfo.Value.Money += amount;
             }
 
             TradeInfo.Value.Money = Mathf.Max(0, TradeInfo.Value.Money);

@@ -64,7 +64,7 @@ namespace Girl
                 item.Find<Text>("Name").text = conf.Name;
                 // A default DateTime means the car was never bought; otherwise the short date and
                 // time format is shown.
-                item.Find<Text>("FirstTime").text = info.FirstTime != new DateTime() ? info.FirstTime.GetDateTimeFormats('g')[0].ToString() : "尚未达成";
+                item.Find<Text>("FirstTime").text = info.FirstTime != new DateTime() ? info.FirstTime.GetDateTimeFormats('g')[0] : "尚未达成";
                 item.Find<Text>("Count").text = info.GetTime.ToString();
 
                 Utility.SetActive(item, true);

@@ -17,7 +17,7 @@ namespace Girl
         private BuyCarPresenter buyCarPrestr;
         [AutoRef]
         private Button closeBtn;
-        private ConstantsConfig constans;
+        private ConstantsConfig constants;
         [AutoRef]
         private Text dialogText;
         [AutoRef]
@@ -53,11 +53,11 @@ namespace Girl
 
             adRewardBtn.onClick.AddListener(OnAddResource);
 
-            constans = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
-            startCount.text = "+" + constans.AdStart;
-            lifeCount.text = "+" + constans.AdLife;
-            staminaCount.text = "+" + constans.AdStamina;
-            roundCount.text = "+" + constans.AddRound;
+            constants = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
+            startCount.text = "+" + constants.AdStart;
+            lifeCount.text = "+" + constants.AdLife;
+            staminaCount.text = "+" + constants.AdStamina;
+            roundCount.text = "+" + constants.AddRound;
 
             playerPresenter = Game.PresenterManager.Get<PlayerPresenter>();
             buyCarPrestr = Game.PresenterManager.Get<BuyCarPresenter>();
@@ -103,55 +103,54 @@ namespace Girl
                             // The reward and the watch count only go up when the add succeeds; the
                             // watch count is raised before saving so the limit holds after a
                             // restart.
-                            if (playerPresenter.TryAddStart(constans.AdStart, out error))
+                            if (playerPresenter.TryAddStart(constants.AdStart, out error))
                             {
                                 playerPresenter.PlayerInfo.Value.AdStartLimit++;
 
-                                StartCoroutine(PlayGetRewardAnim(constans.AdStart));
+                                StartCoroutine(PlayGetRewardAnim(constants.AdStart));
                                 playerPresenter.PlayerInfo.Save();                              
                             }
                             // The error comes from the Try call and is shown whether or not the
                             // add succeeded.
                             if (!string.IsNullOrEmpty(error)) { Game.UIManager.Show<WarnningPopupUI, string>(error); }
                         },
-                        (a) => { Game.UIManager.Show<WarnningPopupUI, string>(a); });
+                        (adError) => { Game.UIManager.Show<WarnningPopupUI, string>(adError); });
                     break;
                 case RewardType.Life:
                     Girl.AdsManager.Instance.LoadVideo(Advertise.AdsLife,
                         () =>
                         {
-                            if (playerPresenter.TryAddLife(constans.AdLife, out error))
+                            if (playerPresenter.TryAddLife(constants.AdLife, out error))
                             {
                                 playerPresenter.PlayerInfo.Value.AdLifeLimit++;
-                                StartCoroutine(PlayGetRewardAnim(constans.AdLife));
+                                StartCoroutine(PlayGetRewardAnim(constants.AdLife));
                                 playerPresenter.PlayerInfo.Save();
                             }
                             if (!string.IsNullOrEmpty(error)) { Game.UIManager.Show<WarnningPopupUI, string>(error); }
                         },
-                        (d) => { Game.UIManager.Show<WarnningPopupUI, string>(d); });
+                        (adError) => { Game.UIManager.Show<WarnningPopupUI, string>(adError); });
                     break;
                 case RewardType.Stamina:
                     Girl.AdsManager.Instance.LoadVideo(Advertise.AdsStamina,
                         () =>
                         {
-                            if (playerPresenter.TryAddStamina(constans.AdStamina, out error))
+                            if (playerPresenter.TryAddStamina(constants.AdStamina, out error))
                             {
                                 playerPresenter.PlayerInfo.Value.AdStaminaLimit++;
-                                StartCoroutine(PlayGetRewardAnim(constans.AdStamina));
+                                StartCoroutine(PlayGetRewardAnim(constants.AdStamina));
                                 playerPresenter.PlayerInfo.Save();
                             }
                             if (!string.IsNullOrEmpty(error)) { Game.UIManager.Show<WarnningPopupUI, string>(error); }
                         },
-                        (e) => { Game.UIManager.Show<WarnningPopupUI, string>(e); });
+                        (adError) => { Game.UIManager.Show<WarnningPopupUI, string>(adError); });
                     break;
                 case RewardType.Round:
                     Girl.AdsManager.Instance.LoadVideo(Advertise.AdsStamina,
                         () =>
                         {
-                            var constans = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
                             buyCarPrestr.TryAddRound();
                         },
-                        (f) => { Game.UIManager.Show<WarnningPopupUI, string>(f); });
+                        (adError) => { Game.UIManager.Show<WarnningPopupUI, string>(adError); });
                     break;
             }
 
@@ -171,20 +170,19 @@ namespace Girl
             {
                 case RewardType.Start:
                     count = playerPresenter.PlayerInfo.Value.AdStartLimit;
-                    limit = constans.AdStartLimit;
+                    limit = constants.AdStartLimit;
                     break;
                 case RewardType.Life:
                     count = playerPresenter.PlayerInfo.Value.AdLifeLimit;
-                    limit = constans.AdLifeLimit;
+                    limit = constants.AdLifeLimit;
                     break;
                 case RewardType.Stamina:
                     count = playerPresenter.PlayerInfo.Value.AdStaminaLimit;
-                    limit = constans.AdStaminaLimit;
+                    limit = constants.AdStaminaLimit;
                     break;
                 case RewardType.Round:
-                    var roundConstants = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
                     count = buyCarPrestr.TradeInfo.Value.ADRoundCount;
-                    limit = roundConstants.AddRoundLimit;
+                    limit = constants.AddRoundLimit;
                     break;
             }
         }

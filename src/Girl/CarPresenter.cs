@@ -75,13 +75,13 @@ namespace Girl
             }
             if (TradeInfo.Value.Money < carConf.Level)
             {
-                var levelStr = EaseExeToStr(carConf.Level.ToString());
+                var priceStr = EaseExeToStr(carConf.Level.ToString());
                 var moneyStr = EaseExeToStr(TradeInfo.Value.Money.ToString());
-                error = $"够买汽车{carConf.Name}需要{levelStr}，你只有{moneyStr}";
+                error = $"够买汽车{carConf.Name}需要{priceStr}，你只有{moneyStr}";
                 return false;
             }
-            var isHave = CurrGameLevels.FirstOrDefault(i => i.CarId == TargetCarId);
-            if (isHave != null)
+            var ownedCar = CurrGameLevels.FirstOrDefault(i => i.CarId == TargetCarId);
+            if (ownedCar != null)
             {
                 error = $"你已经拥有这辆车";
                 return false;

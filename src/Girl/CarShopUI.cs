@@ -24,7 +24,7 @@ namespace Girl
 
         protected BuyCarPresenter buyCarPrestr;
         protected CarPresenter carPrestr;
-        protected int selectedLvId;
+        protected int selectedCarId;
 
         protected bool buyCarSuccess;
         protected override void AfterInit()
@@ -62,7 +62,7 @@ namespace Girl
         protected void CloseUI()
         {
             // Reset so the next opening starts with no row marked as selected.
-            selectedLvId = 0;
+            selectedCarId = 0;
             Close();
         }
 
@@ -93,7 +93,7 @@ namespace Girl
                     Game.UIManager.Show<AcceptOrRejectUI>(false);
                 });
 
-                Utility.SetActive(item.Find("Selected"), selectedLvId == conf.Id);
+                Utility.SetActive(item.Find("Selected"), selectedCarId == conf.Id);
                 // Icons load asynchronously, so the sprite may arrive after RefreshUI has already
                 // set which icon is visible.
                 Addressables.LoadAsset<Sprite>(conf.IconCheck).Completed += h =>
@@ -118,7 +118,7 @@ namespace Girl
             // there are configs.
             for (int i = 0; i < content.childCount; i++)
             {
-                bool isSelected = selectedLvId == carPrestr.CarConfs[i].Id;
+                bool isSelected = selectedCarId == carPrestr.CarConfs[i].Id;
                 bool isBought = carPrestr.CurrGameLevels.Any(a => a.CarId == carPrestr.CarConfs[i].Id);
 
                var buyTime = buyCarPrestr.Achievements.FirstOrDefault(a => a.CarId == carPrestr.CarConfs[i].Id).GetTime;

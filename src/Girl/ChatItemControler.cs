@@ -75,25 +75,25 @@ namespace Girl
             // top-left and its x offset is mirrored.
             if (speaker == SpeakerType.Other)
             {
-                Vector2 temp;
+                Vector2 anchoredPos;
 
-                temp = icon.GetComponent<RectTransform>().anchoredPosition;
+                anchoredPos = icon.GetComponent<RectTransform>().anchoredPosition;
                 icon.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
                 icon.GetComponent<RectTransform>().anchorMax = new Vector2(0, 1);
-                icon.GetComponent<RectTransform>().anchoredPosition = new Vector2(-temp.x, temp.y);
+                icon.GetComponent<RectTransform>().anchoredPosition = new Vector2(-anchoredPos.x, anchoredPos.y);
 
-                temp = speakerName.GetComponent<RectTransform>().anchoredPosition;
+                anchoredPos = speakerName.GetComponent<RectTransform>().anchoredPosition;
                 speakerName.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
                 speakerName.GetComponent<RectTransform>().anchorMax = new Vector2(0, 1);
                 speakerName.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
                 speakerName.alignment = TextAnchor.MiddleLeft;
-                speakerName.GetComponent<RectTransform>().anchoredPosition = new Vector2(-temp.x, temp.y);
+                speakerName.GetComponent<RectTransform>().anchoredPosition = new Vector2(-anchoredPos.x, anchoredPos.y);
 
-                temp = chatbox.GetComponent<RectTransform>().anchoredPosition;
+                anchoredPos = chatbox.GetComponent<RectTransform>().anchoredPosition;
                 chatbox.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
                 chatbox.GetComponent<RectTransform>().anchorMax = new Vector2(0, 1);
                 chatbox.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
-                chatbox.GetComponent<RectTransform>().anchoredPosition = new Vector2(-temp.x, temp.y);
+                chatbox.GetComponent<RectTransform>().anchoredPosition = new Vector2(-anchoredPos.x, anchoredPos.y);
                 chatbox.sprite = whiteBox;
             }
             else if (speaker == SpeakerType.System)

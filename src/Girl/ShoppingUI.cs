@@ -50,10 +50,10 @@ namespace Girl
         /// Must run before show: with an unknown id goodsConf stays null and AfterShow closes the
         /// window straight away.
         /// </summary>
-        public void Initialize(int itemId, bool buyOrSell)
+        public void Initialize(int itemId, bool isBuy)
         {
             this.currItemId = itemId;
-            this.isBuy = buyOrSell;
+            this.isBuy = isBuy;
 
             goodsConf = buyCarPrestr.GoodsConfs.FirstOrDefault(i => i.Id == currItemId);
             if (goodsConf == null)
@@ -130,12 +130,11 @@ namespace Girl
                 {
                     // Per-unit margin is market price minus stored price; e.g. 120 and 100 give
                     // 20, times 3 units gives 60 total.
-                    var temp = sellItem.Price - storeItem.Price;
+                    var unitProfit = sellItem.Price - storeItem.Price;
                     // Quantity is clamped to the held count so the profit hint never counts more
                     // units than the player owns.
-                    var temp2 = Mathf.Clamp(int.Parse(numText.text), 0, storeItem.Count);
-                    var str = temp > 0 ? string.Format("单件盈利{0},卖出总盈利{1}", temp, GameMath.EaseExeToStr((temp * temp2).ToString())) : string.Format("单件亏损{0},卖出总亏损{1}", temp, GameMath.EaseExeToStr((temp * temp2).ToString()));
-                    tipsText.text = str;
+                    var sellCount = Mathf.Clamp(int.Parse(numText.text), 0, storeItem.Count);
+                    tipsText.text = unitProfit > 0 ? string.Format("单件盈利{0},卖出总盈利{1}", unitProfit, GameMath.EaseExeToStr((unitProfit * sellCount).ToString())) : string.Format("单件亏损{0},卖出总亏损{1}", unitProfit, GameMath.EaseExeToStr((unitProfit * sellCount).ToString()));
                 }
 
                 slider.value = storeItem.Count > 0 ? (float.Parse(numText.text) / storeItem.Count) : 0;
