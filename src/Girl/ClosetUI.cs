@@ -109,9 +109,9 @@ namespace Girl
                     {
                         if (!info.isBuy)
                         {
-                            if (!rolePresenter.TryBuyEquip(info.Id, out string warnTipsl)) // 购买套件
+                            if (!rolePresenter.TryBuyEquip(info.Id, out string warnTips)) // 购买套件
                             {
-                                Game.UIManager.Show<WarnningPopupUI, string>(warnTipsl);
+                                Game.UIManager.Show<WarnningPopupUI, string>(warnTips);
                                 return;
                             }
 
@@ -204,10 +204,10 @@ namespace Girl
                 {
                     StartCoroutine(RefreshFurnitureItem(furnitureDct[info.Id], info));
                     // RemoveRedDot took the dots when the closet closed, so they go back here.
-                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id].Find("Unlocked"), "升级家具" + info.Id);
-                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], "解锁家具" + info.Id);
+                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id].Find("Unlocked"), RedDotType.NotifyFurnitureUpgrade + info.Id);
+                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], RedDotType.NotifyFurnitureUnlock + info.Id);
                     if (!info.isBuy)
-                        Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], "买家具" + info.Id);
+                        Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], RedDotType.NotifyFurnitureBuy + info.Id);
                     continue;
                 }
 
@@ -224,9 +224,9 @@ namespace Girl
                     {
                         if (!info.isBuy)
                         {
-                            if (!decoratePresenter.TryBuyFurniture(info.Id, out string warnTipsl)) // 购买套件
+                            if (!decoratePresenter.TryBuyFurniture(info.Id, out string warnTips)) // 购买套件
                             {
-                                Game.UIManager.Show<WarnningPopupUI, string>(warnTipsl);
+                                Game.UIManager.Show<WarnningPopupUI, string>(warnTips);
                                 return;
                             }
 
@@ -254,11 +254,11 @@ namespace Girl
 
                     // Furniture red dots are added here and when an existing node is refreshed,
                     // not in InitRedDot. The key is a fixed prefix plus the id, e.g. "升级家具" + 12.
-                    Game.RedDotSystem.AddRedDot(item.Find("Unlocked"), "升级家具" + info.Id); // 衣柜升级家具红点
-                    Game.RedDotSystem.AddRedDot(item, "解锁家具" + info.Id); // 衣柜解锁家具红点
+                    Game.RedDotSystem.AddRedDot(item.Find("Unlocked"), RedDotType.NotifyFurnitureUpgrade + info.Id); // 衣柜升级家具红点
+                    Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureUnlock + info.Id); // 衣柜解锁家具红点
                     // The buy dot is added only for furniture not yet bought.
                     if (!info.isBuy)
-                        Game.RedDotSystem.AddRedDot(item, "买家具" + info.Id); // 衣柜买家具红点
+                        Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureBuy + info.Id); // 衣柜买家具红点
                 }
             }
 
@@ -636,10 +636,10 @@ namespace Girl
             {
                 if (equipDct.ContainsKey(data.Id))
                 {
-                    Game.RedDotSystem.AddRedDot(equipDct[data.Id].Find("Unlocked"), "升级装备" + data.Id); // 衣柜升级装备红点
-                    Game.RedDotSystem.AddRedDot(equipDct[data.Id], "解锁装备" + data.Id); // 衣柜解锁装备红点
+                    Game.RedDotSystem.AddRedDot(equipDct[data.Id].Find("Unlocked"), RedDotType.NotifyEquipUpgrade + data.Id); // 衣柜升级装备红点
+                    Game.RedDotSystem.AddRedDot(equipDct[data.Id], RedDotType.NotifyEquipUnlock + data.Id); // 衣柜解锁装备红点
                     if (!data.isBuy)
-                        Game.RedDotSystem.AddRedDot(equipDct[data.Id], "买装备" + data.Id); // 衣柜买装备红点
+                        Game.RedDotSystem.AddRedDot(equipDct[data.Id], RedDotType.NotifyEquipBuy + data.Id); // 衣柜买装备红点
                 }
             }
         }

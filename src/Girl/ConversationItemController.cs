@@ -114,24 +114,24 @@ namespace Girl
         /// <returns></returns>
         public bool Check(string condition)
         {
-            int targetNum = 0;
+            int statValue = 0;
 
             switch (condition[0])
             {
                 case 'S':
-                    targetNum = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Stamina;
+                    statValue = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Stamina;
                     break;
                 case 'E':
-                    targetNum = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.EQ;
+                    statValue = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.EQ;
                     break;
                 case 'C':
-                    targetNum = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Charm;
+                    statValue = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Charm;
                     break;
                 case 'L':
-                    targetNum = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Love;
+                    statValue = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.Love;
                     break;
                 case 'Q':
-                    targetNum = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.IQ;
+                    statValue = Game.PresenterManager.Get<PlayerPresenter>().RoleInfo.Value.IQ;
                     break;
                 default:
                     break;
@@ -146,17 +146,17 @@ namespace Girl
             switch (comparisonStr)
             {
                 case ">":
-                    return targetNum > int.Parse(targetStr);
+                    return statValue > int.Parse(targetStr);
                 case "<":
-                    return targetNum < int.Parse(targetStr);
+                    return statValue < int.Parse(targetStr);
                 case "=":
-                    return targetNum == int.Parse(targetStr);
+                    return statValue == int.Parse(targetStr);
                 case ">=":
-                    return targetNum >= int.Parse(targetStr);
+                    return statValue >= int.Parse(targetStr);
                 case "<=":
-                    return targetNum <= int.Parse(targetStr);
+                    return statValue <= int.Parse(targetStr);
                 case "!=":
-                    return targetNum != int.Parse(targetStr);
+                    return statValue != int.Parse(targetStr);
             }
             return false;
         }

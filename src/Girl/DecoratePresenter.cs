@@ -71,7 +71,7 @@ namespace Girl
         /// </summary>
         public void SetContext()
         {
-            ScriptScope = Game.Interpreter.GetOrCreate($"{nameof(DecoratePresenter)}");
+            ScriptScope = Game.Interpreter.GetOrCreate(nameof(DecoratePresenter));
             ScriptScope.SetValue(nameof(SomethingLv), new System.Action<int, int>((id, lv) =>
             {
                 if (!SomethingLv(id, lv))
@@ -354,7 +354,7 @@ namespace Girl
         public void ObserveEquipRedDot()
         {
             countdownTimer?.Dispose();
-            var playerPesenter = Game.PresenterManager.Get<PlayerPresenter>();
+            var playerPresenter = Game.PresenterManager.Get<PlayerPresenter>();
             countdownTimer = RegisterTimer(0, 1, (l) =>
             {
                 var hasReady = false;
@@ -363,13 +363,13 @@ namespace Girl
                 {
                     if (item.ConfData.SeriesId == 0)
                     {
-                        hasReady = item.isUnlook && !item.isBuy && item.ConfData.BuyCost <= playerPesenter.PlayerInfo.Value.Start;
+                        hasReady = item.isUnlook && !item.isBuy && item.ConfData.BuyCost <= playerPresenter.PlayerInfo.Value.Start;
                         Game.RedDotSystem.HandleEvent(hasReady, $"买家具{item.Id.ToString()}");
                         if (item.isBuy)
                         {
                             // This uses the same price formula as TryUpgradeFurniture, so the dot
                             // matches what an upgrade would cost.
-                            hasUpgrade = item.ConfData.BuyCost + item.ConfData.UpgradeCost * item.Level <= playerPesenter.PlayerInfo.Value.Start;
+                            hasUpgrade = item.ConfData.BuyCost + item.ConfData.UpgradeCost * item.Level <= playerPresenter.PlayerInfo.Value.Start;
                             Game.RedDotSystem.HandleEvent(hasUpgrade, $"升级家具{item.Id.ToString()}");
                         }
                     }

@@ -115,8 +115,8 @@ namespace Girl
                     // Otherwise the value is kept only if some row with that Id names this item as
                     // its predecessor, e.g. value 11 is kept for item 10 when row 11 has SeriesId
                     // 10. This scans the whole table on every set.
-                    var old = Game.ConfigManager.Get<DecorationConf>().List.FirstOrDefault(i => i.Id == value && i.SeriesId == Id);
-                    if (old != null)
+                    var successor = Game.ConfigManager.Get<DecorationConf>().List.FirstOrDefault(i => i.Id == value && i.SeriesId == Id);
+                    if (successor != null)
                         seriesId = value;
                 }
             }

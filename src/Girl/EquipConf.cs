@@ -111,8 +111,8 @@ namespace Girl
                     seriesId = value;
                 else
                 {
-                    var old = Game.ConfigManager.Get<EquipConf>().List.FirstOrDefault(i => i.Id == value && i.SeriesId == Id);
-                    if (old != null)
+                    var successor = Game.ConfigManager.Get<EquipConf>().List.FirstOrDefault(i => i.Id == value && i.SeriesId == Id);
+                    if (successor != null)
                         seriesId = value;
                 }
             }

@@ -70,8 +70,8 @@ namespace Girl
                     var str = conf.Options[idx].Result.Replace('，', ',');
                     buyCarPrestr.ScriptScope.Execute(str);
 
-                    var desc = conf.Options[idx].Desc;
-                    Game.UIManager.Show<WarnningPopupUI, string>(desc);
+                    var optionDesc = conf.Options[idx].Desc;
+                    Game.UIManager.Show<WarnningPopupUI, string>(optionDesc);
                     Close();
                 });
                 

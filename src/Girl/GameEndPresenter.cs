@@ -30,7 +30,7 @@ namespace Girl
 
         public void SetContext()
         {
-            ScriptScope = Game.Interpreter.GetOrCreate($"{nameof(GameEndPresenter)}");
+            ScriptScope = Game.Interpreter.GetOrCreate(nameof(GameEndPresenter));
             ScriptScope.SetValue(nameof(EQClamp), new System.Action<int, int>((min, max) =>
                 {
                     if (!EQClamp(min, max))
@@ -59,11 +59,11 @@ namespace Girl
                     throw new System.Exception($"{RoleInfo.Value.Love}未满足条件好感的范围[{min},{max}]");
                 }
             }));
-            ScriptScope.SetValue(nameof(PassLevelEnding), new System.Action<int, int>((levelId, endingId) =>
+            ScriptScope.SetValue(nameof(PassLevelEnding), new System.Action<int, int>((levelIndex, endingIndex) =>
             {
-                if (!PassLevelEnding(levelId, endingId))
+                if (!PassLevelEnding(levelIndex, endingIndex))
                 {
-                    throw new System.Exception($"没有通关{levelId}结局{endingId}");
+                    throw new System.Exception($"没有通关{levelIndex}结局{endingIndex}");
                 }
             }));
         }
@@ -94,12 +94,12 @@ namespace Girl
             var ends = new List<EndingConfData>();
             // Only the highest Priority among the matches is kept, a negative one too, and ties
             // are broken at random.
-            int maxPritory = int.MinValue;
+            int maxPriority = int.MinValue;
             foreach (var item in results)
             {
-                if (maxPritory > item.Priority) continue;
-                if (maxPritory < item.Priority) ends.Clear();
-                maxPritory = item.Priority;
+                if (maxPriority > item.Priority) continue;
+                if (maxPriority < item.Priority) ends.Clear();
+                maxPriority = item.Priority;
                 ends.Add(item);
             }
             Log($"有几个结局{ends.Count}");
@@ -109,26 +109,26 @@ namespace Girl
                 LogError("结局错误请检查数据");
                 return;
             }
-            int endindex;
+            int endingId;
             if (ends.Count == 1)
             {
-                endindex = ends[0].Id;
+                endingId = ends[0].Id;
             }
             else
             {
-                endindex = ends.Random().Id;
+                endingId = ends.Random().Id;
             }
 
-            if (!PlayerInfo.Value.EndingBook.ContainsKey(endindex))
+            if (!PlayerInfo.Value.EndingBook.ContainsKey(endingId))
             {
                 // Each entry holds the final stats in the order EQ, Charm, Love, IQ, and a later
                 // pass of the same ending overwrites them.
-                PlayerInfo.Value.EndingBook[endindex] = new List<int> { 0, 0, 0, 0 };
+                PlayerInfo.Value.EndingBook[endingId] = new List<int> { 0, 0, 0, 0 };
             }
-            PlayerInfo.Value.EndingBook[endindex][0] = RoleInfo.Value.EQ;
-            PlayerInfo.Value.EndingBook[endindex][1] = RoleInfo.Value.Charm;
-            PlayerInfo.Value.EndingBook[endindex][2] = RoleInfo.Value.Love;
-            PlayerInfo.Value.EndingBook[endindex][3] = RoleInfo.Value.IQ;
+            PlayerInfo.Value.EndingBook[endingId][0] = RoleInfo.Value.EQ;
+            PlayerInfo.Value.EndingBook[endingId][1] = RoleInfo.Value.Charm;
+            PlayerInfo.Value.EndingBook[endingId][2] = RoleInfo.Value.Love;
+            PlayerInfo.Value.EndingBook[endingId][3] = RoleInfo.Value.IQ;
 
             PlayerInfo.Value.isPassGame = true;
             PlayerInfo.Save();
@@ -139,7 +139,7 @@ namespace Girl
             Game.PresenterManager.Get<TaskPresenter>().ResetTaskData();
             Game.PresenterManager.Get<LevelPresenterBase>().ResetLevelData();
 
-            Game.UIManager.Show<EndingUI, int>(endindex);
+            Game.UIManager.Show<EndingUI, int>(endingId);
         }
         public bool EQClamp(int min, int max)
         {
@@ -158,12 +158,12 @@ namespace Girl
             return RoleInfo.Value.Love >= min && RoleInfo.Value.Love <= max;
         }
         /// <summary>
-        /// Only scene 1001 is read, and levelId is used as a list index rather than a level Id. An
+        /// Only scene 1001 is read, and levelIndex is a list index rather than a level Id. An
         /// index outside the list throws, which a script counts as not met.
         /// </summary>
-        public bool PassLevelEnding(int levelId, int EndingId)
+        public bool PassLevelEnding(int levelIndex, int endingIndex)
         {
-            return Game.StorageManager.GetOrCreate<LevelInfo>().Value.LevelDatas[1001][levelId].Ending[EndingId];
+            return Game.StorageManager.GetOrCreate<LevelInfo>().Value.LevelDatas[1001][levelIndex].Ending[endingIndex];
         }
     }
 }

@@ -66,13 +66,13 @@ namespace Girl
 
             // The row's Content text is converted to a JToken first and then bound to T; T needs a
             // parameterless constructor.
-            var obj = ((JToken)URLParams.Convert(data.Content)).ToObject<T>() ;
-            if (obj == null)
+            var conf = URLParams.Convert(data.Content).ToObject<T>();
+            if (conf == null)
             {
                 Debug.LogError($"Cannot deserialize GlobalConf->{type.Name}!");
                 return default;
             }
-            return (T)(confCaches[type] = obj);
+            return (T)(confCaches[type] = conf);
         }
 
     }

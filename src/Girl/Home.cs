@@ -27,7 +27,7 @@ namespace Girl
                 var config = levelPresenter.levelsConf[i];
                 var node = itemsPool[i].Find("StartBtn");
                 // The red dot key is unique per level config id.
-                Game.RedDotSystem.AddRedDot(node, "新关卡-家里" + config.Id.ToString());
+                Game.RedDotSystem.AddRedDot(node, RedDotType.NotifyHomeNewLevel + config.Id.ToString());
             }
         }
 

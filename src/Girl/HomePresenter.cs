@@ -6,13 +6,13 @@ namespace Girl
     public class HomePresenter : LevelPresenterBase
     {
         public override int CurrSceneId { get; set; } = 1001;
-        protected override string NotifyType { get; set; } = "新关卡-家里";
+        protected override string NotifyType { get; set; } = RedDotType.NotifyHomeNewLevel;
 
         public override void Initialize()
         {
             base.Initialize();
             levelsConf = (from l in Game.ConfigManager.Get<LevelsConf>()
-                          where l.SceneId == 1001
+                          where l.SceneId == CurrSceneId
                           select l).ToList();
             //检查关卡配置表是否和缓存一致
             for (int i = 0; i < levelsConf.Count; i++)

@@ -48,8 +48,8 @@ namespace Girl
 
         protected virtual void CreateItem()
         {
-            // red means "this level is playable". The first level always is.
-            var red = true;
+            // The first level is always playable.
+            var unlocked = true;
             if (itemsPool.Count >= levelPresenter.levelsConf.Count)
             {
                 RefreshItem();
@@ -64,7 +64,7 @@ namespace Girl
                 var data = levelPresenter.LevelDatas[i];
                 if (levelPresenter.LevelDatas[i].Id != conf.Id)
                 {
-                    data = levelPresenter.LevelDatas.FirstOrDefault(i => i.Id == conf.Id);
+                    data = levelPresenter.LevelDatas.FirstOrDefault(levelData => levelData.Id == conf.Id);
                 }
                 var item = Instantiate(levelItem, content);
 
@@ -79,7 +79,7 @@ namespace Girl
                 item.Find<Transform>("Mask").SetActive(conf.GameDay < 1);
 
                 var levelId = conf.Id;
-                if (red || PlayerPrefs.GetInt("LevelTest") != 0)
+                if (unlocked || PlayerPrefs.GetInt("LevelTest") != 0)
                 {
                     item.Find<Button>("StartBtn").onClick.AddListener(() => { StartLevel(levelId); });
                 }
@@ -91,14 +91,14 @@ namespace Girl
                 // The next level unlocks when this level's id is below MaxLevelId. For example,
                 // with MaxLevelId 2 and ids 1, 2, 3, levels 1 and 2 are open and level 3 is
                 // locked.
-                red = data.Id < levelPresenter.MaxLevelId;
+                unlocked = data.Id < levelPresenter.MaxLevelId;
                 itemsPool.Add(item);
             }
         }
 
         protected virtual void RefreshItem()
         {
-            var red = true;
+            var unlocked = true;
             for (int i = 0; i < itemsPool.Count; i++)
             {
                 var item = itemsPool[i];
@@ -106,7 +106,7 @@ namespace Girl
                 var data = levelPresenter.LevelDatas[i];
                 if (levelPresenter.LevelDatas[i].Id != conf.Id)
                 {
-                    data = levelPresenter.LevelDatas.FirstOrDefault(i => i.Id == conf.Id);
+                    data = levelPresenter.LevelDatas.FirstOrDefault(levelData => levelData.Id == conf.Id);
                 }
                 
                 item.Find<Text>("EndingCount").text = $"{data.Ending.Count(b => b)}/{data.Ending.Count}";
@@ -118,13 +118,13 @@ namespace Girl
                 var btn = item.Find<Button>("StartBtn");
                 // A listener is added only when the button was locked, so buttons that are already
                 // open don't gain duplicate listeners.
-                if (red && !btn.interactable)
+                if (unlocked && !btn.interactable)
                 {
                     btn.interactable = true;
                     btn.onClick.AddListener(() => { StartLevel(levelId); });
                 }
                 
-                if(!red)
+                if(!unlocked)
                 {
                     btn.interactable = false;
                     btn.onClick.RemoveAllListeners(); 
@@ -138,16 +138,16 @@ namespace Girl
                     btn.onClick.AddListener(() => { StartLevel(levelId); });
                 }
 
-                red = data.Id< levelPresenter.MaxLevelId;
+                unlocked = data.Id< levelPresenter.MaxLevelId;
             }
         }
 
-        protected virtual void StartLevel(int levelLd)
+        protected virtual void StartLevel(int levelId)
         {
             // TryGotoPlay reports why a level cannot start, and that message is shown as a popup.
-            if (!levelPresenter.TryGotoPlay(levelLd, Transform, out string WarnningStr)) 
+            if (!levelPresenter.TryGotoPlay(levelId, Transform, out string error)) 
             {
-                Game.UIManager.Show<WarnningPopupUI, string>(WarnningStr);
+                Game.UIManager.Show<WarnningPopupUI, string>(error);
                 return;
             }
         }

@@ -138,9 +138,9 @@ namespace Girl
         /// Spends one life and loads the level's asset asynchronously. The "LevelTest" PlayerPrefs
         /// flag skips the unlock check and the life check.
         /// </summary>
-        public virtual bool TryGotoPlay(int levelLd, Transform parent, out string error)
+        public virtual bool TryGotoPlay(int levelId, Transform parent, out string error)
         {
-            Debug.Log($"{levelLd} {storageItem.Value.currLevelIdx[CurrSceneId]}");
+            Debug.Log($"{levelId} {storageItem.Value.currLevelIdx[CurrSceneId]}");
             error = "";
             if (IsLoading)
             {
@@ -149,7 +149,7 @@ namespace Girl
             }
 
             // Compares Ids, so it relies on level Ids rising in config order.
-            if (levelLd > storageItem.Value.currLevelIdx[CurrSceneId] && PlayerPrefs.GetInt("LevelTest") == 0)
+            if (levelId > storageItem.Value.currLevelIdx[CurrSceneId] && PlayerPrefs.GetInt("LevelTest") == 0)
             {
                 error = "没有可玩的关卡！";
                 return false;
@@ -159,8 +159,8 @@ namespace Girl
                 return false;
             // Throws NullReferenceException if no config has this id, which happens before any
             // loading starts.
-            var asset = levelsConf.FirstOrDefault(c => c.Id == levelLd).LevelAsset;
-            IEnumerator func()
+            var asset = levelsConf.FirstOrDefault(c => c.Id == levelId).LevelAsset;
+            IEnumerator LoadLevel()
             {
                 // IsLoading is set only once the coroutine first runs, and cleared once the load
                 // has come back, so a failed instantiation does not refuse later calls.
@@ -180,8 +180,8 @@ namespace Girl
             // coroutine are not caught here, and the life is already spent by then.
             try
             {
-                StartCoroutine(func());
-                CurrLevelId = levelLd;
+                StartCoroutine(LoadLevel());
+                CurrLevelId = levelId;
 
                 return true;
             }
@@ -205,7 +205,7 @@ namespace Girl
             countdownTimer?.Dispose();
             countdownTimer = RegisterTimer(0, 1, _ =>
             {
-                var notifyData = false;
+                var anyLevelNotify = false;
                 foreach (var def in LevelDatas)
                 {
                     // Assumes LevelDatas is ordered by Id and GameDay, so the first failing level
@@ -214,23 +214,23 @@ namespace Girl
                         break;
                     if (def.ConfData.GameDay > playerP.GetGameDay())
                         break;
-                    var itemNotifyData = true;
+                    var levelNotify = true;
                     for (int i = 0; i < def.Ending.Count; i++)
                     {
                         if (def.ConfData.Rewards[i].Num > 0 && def.Ending[i])
                         {
-                            itemNotifyData = false;
+                            levelNotify = false;
                             break;
                         }
                     }
 
-                    notifyData |= itemNotifyData;
+                    anyLevelNotify |= levelNotify;
                     // Per-level key is NotifyType followed by the level Id; the aggregate uses
                     // NotifyType alone.
-                    Game.RedDotSystem.HandleEvent(itemNotifyData, NotifyType + def.Id);
+                    Game.RedDotSystem.HandleEvent(levelNotify, NotifyType + def.Id);
                 }
 
-                Game.RedDotSystem.HandleEvent(notifyData, NotifyType);
+                Game.RedDotSystem.HandleEvent(anyLevelNotify, NotifyType);
             });
         }
 
@@ -258,11 +258,11 @@ namespace Girl
                         def.Ending.Add(false);
                     }
                     // Clears fixed keys rather than NotifyType-based ones.
-                    Game.RedDotSystem.HandleEvent(false, "新关卡-家里" + def.Id);
+                    Game.RedDotSystem.HandleEvent(false, RedDotType.NotifyHomeNewLevel + def.Id);
                 }
             }
 
-            Game.RedDotSystem.HandleEvent(false, "新关卡-家里");
+            Game.RedDotSystem.HandleEvent(false, RedDotType.NotifyHomeNewLevel);
             storageItem.Save();
             Game.EventManager.Publish(GameEventArgs<PassLevelEventArgs>.EventId, ReferencePool.Take<PassLevelEventArgs>());
         }

@@ -80,8 +80,7 @@ namespace Girl
             });
             Utility.Find<Button>(setting, "SettingHide").onClick.AddListener(() =>
             {
-                Animation animation = setting.GetComponent<Animation>();
-                animation.Play("SettingOff");
+                setting.GetComponent<Animation>().Play("SettingOff");
             });
 
             //声音
@@ -194,14 +193,14 @@ namespace Girl
         protected override void AfterShowGroup()
         {
             base.AfterShowGroup();
-            StartCoroutine(lo());
+            StartCoroutine(WaitForRoleLoaded());
         }
 
         /// <summary>
         /// Polls every frame until PlayerRole reports load progress of at least 100, copying its
         /// value so LoadComplete tracks progress meanwhile.
         /// </summary>
-        IEnumerator lo()
+        IEnumerator WaitForRoleLoaded()
         {
             var ui = Game.UIManager.GetOrCreate<PlayerRole>();
 
@@ -253,10 +252,10 @@ namespace Girl
         {
             // Shows the reward count when at least one is ready; otherwise shows the Disable
             // overlay filled by the remaining cooldown fraction.
-            void yiledReward(Transform go, int count, float amount)
+            void ShowRewardSlot(Transform slot, int count, float amount)
             {
-                Transform image = Utility.Find<Transform>(go, "Image");
-                Image disable = Utility.Find<Image>(go, "Disable");
+                Transform image = Utility.Find<Transform>(slot, "Image");
+                Image disable = Utility.Find<Image>(slot, "Disable");
                 Utility.SetActive(image, count > 0);
                 Utility.SetActive(disable, count <= 0);
                 disable.fillAmount = amount;
@@ -268,14 +267,14 @@ namespace Girl
             // Fraction of the cooldown still left: minutes until the next ready time divided by
             // the interval. For example 15 minutes left of a 60-minute interval gives 0.25. A
             // ready time in the past gives a negative value.
-            float cd = (float) (bonusPresenter.BonusInfo.Value.Study - DateTime.Now).TotalMinutes /
+            float cooldown = (float) (bonusPresenter.BonusInfo.Value.Study - DateTime.Now).TotalMinutes /
                        constantsConfig.StudyInterval;
 
-            yiledReward(studyBtn.transform, result, cd);
+            ShowRewardSlot(studyBtn.transform, result, cooldown);
             result = bonusPresenter.GetHouseworkResult();
-            cd = (float) (bonusPresenter.BonusInfo.Value.Housework - DateTime.Now).TotalMinutes /
+            cooldown = (float) (bonusPresenter.BonusInfo.Value.Housework - DateTime.Now).TotalMinutes /
                  constantsConfig.HouseworkInterval;
-            yiledReward(houseworkBtn.transform, result, cd);
+            ShowRewardSlot(houseworkBtn.transform, result, cooldown);
         }
 
         private void RefreshBonus()
@@ -325,8 +324,8 @@ namespace Girl
         #region 红点
         private void InitRedDot()
         {
-            Game.RedDotSystem.AddRedDot(homeBtn, "新关卡-家里");
-            Game.RedDotSystem.AddRedDot(nextDayBtn, "下一天");
+            Game.RedDotSystem.AddRedDot(homeBtn, RedDotType.NotifyHomeNewLevel);
+            Game.RedDotSystem.AddRedDot(nextDayBtn, RedDotType.NotifyNextDay);
         }
         /// <summary>
         /// Removes dots from more buttons than InitRedDot adds, so this also covers dots added

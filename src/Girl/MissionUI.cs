@@ -88,7 +88,6 @@ namespace Girl
                 return;
             }
 
-            DailyTaskConfData dailyTaskConfData = Game.ConfigManager.GetData<DailyTaskConfData>(task.Id);
             // false selects the normal claim; the presenter rejects invalid claims with an error
             // message.
             if (!taskPresenter.TryGetTaskReward(task.Id, false, out string error))
@@ -115,7 +114,6 @@ namespace Girl
             // the error and grants nothing.
             AdsManager.Instance.LoadVideo(Advertise.AdsThripleReward, () =>
             {
-                DailyTaskConfData dailyTaskConfData = Game.ConfigManager.GetData<DailyTaskConfData>(task.Id);
                 if (!taskPresenter.TryGetTaskReward(task.Id, true, out string error))
                 {
                     Game.UIManager.Show<WarnningPopupUI, string>(error);

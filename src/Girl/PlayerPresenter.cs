@@ -42,11 +42,11 @@ namespace Girl
             this.BuyCarInfo = Game.StorageManager.GetOrCreate<BuyCarInfo>("BuyCarInfo");
             if (PlayerInfo.IsNullOrEmpty)
             {
-                var globalConfig = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
+                var constantsConfig = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
                 PlayerInfo.Value = new PlayerInfo();
                 PlayerInfo.Value.GameDay = 1;
-                PlayerInfo.Value.Start = globalConfig.Start;
-                PlayerInfo.Value.Life = globalConfig.Life;
+                PlayerInfo.Value.Start = constantsConfig.Start;
+                PlayerInfo.Value.Life = constantsConfig.Life;
                 PlayerInfo.Value.isGuide = true;
                 PlayerInfo.Value.Today = DateTime.Now;
                 PlayerInfo.Save();
@@ -64,7 +64,7 @@ namespace Girl
 
             countdownTimer?.Dispose();
             // Refreshes the "下一天" notification every second from the stamina rule.
-            countdownTimer = RegisterTimer(0, 1, _ => { Game.RedDotSystem.HandleEvent(GanGoNextDay(), "下一天"); });
+            countdownTimer = RegisterTimer(0, 1, _ => { Game.RedDotSystem.HandleEvent(GanGoNextDay(), RedDotType.NotifyNextDay); });
         }
 
         public int GetGameDay()
@@ -128,9 +128,9 @@ namespace Girl
             PlayerInfo.Value.GameDay++;
             TryAddStamina(100, out error);
             PlayerInfo.Save();
-            var storageItem = Game.StorageManager.GetOrCreate<BonusInfo>();
-            storageItem.Value.haveBonus = true;
-            storageItem.Save();
+            var bonusInfo = Game.StorageManager.GetOrCreate<BonusInfo>();
+            bonusInfo.Value.haveBonus = true;
+            bonusInfo.Save();
             Game.EventManager.Publish<PlayerGameDayEventArgs>(null);
             // A day counter above 7 ends the game, whose reset drops the daily bonus again.
             if (GetGameDay() > 7)
@@ -315,10 +315,10 @@ namespace Girl
         /// </summary>
         public void ResetPlayerData()
         {
-            var globalConfig = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
+            var constantsConfig = Game.ConfigManager.Get<GlobalConf>().GetData<ConstantsConfig>();
             var roleConf = Game.ConfigManager.Get<GlobalConf>().GetData<RoleConfig>();
             this.PlayerInfo.Value.GameDay = 1;
-            this.PlayerInfo.Value.Life = globalConfig.Life;
+            this.PlayerInfo.Value.Life = constantsConfig.Life;
             this.RoleInfo.Value.Stamina = roleConf.Stamina;
             this.RoleInfo.Value.EQ = roleConf.EQ;
             this.RoleInfo.Value.Charm = roleConf.Charm;

@@ -342,7 +342,7 @@ namespace Girl
                 // means owning the member.
                 RoleInfo.Value.EquipDct[equipId].isBuy = RoleInfo.Value.EquipDct[confData.SeriesId].isBuy;
             }
-            Game.RedDotSystem.PublishEvent("解锁装备" + confData.SeriesId, 0, true);
+            Game.RedDotSystem.PublishEvent(RedDotType.NotifyEquipUnlock + confData.SeriesId, 0, true);
             RoleInfo.Save();
             return true;
         }
@@ -392,11 +392,11 @@ namespace Girl
                     if (info.ConfData.SeriesId == 0)
                     {
                         hasAnyBuy = info.isUnlook && !info.isBuy && !(info.ConfData.BuyCost > player.PlayerInfo.Value.Start);
-                        Game.RedDotSystem.HandleEvent(hasAnyBuy, "买装备" + info.Id, 0);
+                        Game.RedDotSystem.HandleEvent(hasAnyBuy, RedDotType.NotifyEquipBuy + info.Id, 0);
                         if (info.isBuy)
                         {
                             hasAnyUpgrade = (info.ConfData.BuyCost + info.ConfData.UpgradeCost * info.Level) <= player.PlayerInfo.Value.Start;
-                            Game.RedDotSystem.HandleEvent(hasAnyUpgrade, "升级装备" + info.Id, 0);
+                            Game.RedDotSystem.HandleEvent(hasAnyUpgrade, RedDotType.NotifyEquipUpgrade + info.Id, 0);
                         }
                     }
                 }
