@@ -357,20 +357,20 @@ namespace Girl
             var playerPresenter = Game.PresenterManager.Get<PlayerPresenter>();
             countdownTimer = RegisterTimer(0, 1, (l) =>
             {
-                var hasReady = false;
-                var hasUpgrade = false;
+                var canBuy = false;
+                var canUpgrade = false;
                 foreach (var item in FurnitureInfo.Value.FurnitureDct.Values)
                 {
                     if (item.ConfData.SeriesId == 0)
                     {
-                        hasReady = item.isUnlook && !item.isBuy && item.ConfData.BuyCost <= playerPresenter.PlayerInfo.Value.Start;
-                        Game.RedDotSystem.HandleEvent(hasReady, $"买家具{item.Id.ToString()}");
+                        canBuy = item.isUnlook && !item.isBuy && item.ConfData.BuyCost <= playerPresenter.PlayerInfo.Value.Start;
+                        Game.RedDotSystem.HandleEvent(canBuy, $"买家具{item.Id.ToString()}");
                         if (item.isBuy)
                         {
                             // This uses the same price formula as TryUpgradeFurniture, so the dot
                             // matches what an upgrade would cost.
-                            hasUpgrade = item.ConfData.BuyCost + item.ConfData.UpgradeCost * item.Level <= playerPresenter.PlayerInfo.Value.Start;
-                            Game.RedDotSystem.HandleEvent(hasUpgrade, $"升级家具{item.Id.ToString()}");
+                            canUpgrade = item.ConfData.BuyCost + item.ConfData.UpgradeCost * item.Level <= playerPresenter.PlayerInfo.Value.Start;
+                            Game.RedDotSystem.HandleEvent(canUpgrade, $"升级家具{item.Id.ToString()}");
                         }
                     }
                 }

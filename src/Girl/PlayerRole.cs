@@ -144,7 +144,7 @@ namespace Girl
             // 1; an empty list would make it 0 and the indexing below would throw.
             int idx = Random.Range(0, faceConfDatas.Count);
             // The current face is kept so it can be restored after the reaction.
-            var ori = face.sprite;
+            var originalFace = face.sprite;
             var equip = Game.ConfigManager.GetData<EquipConfData>(faceConfDatas[idx].EquipId);
             var handle = Addressables.LoadAssetAsync<Sprite>(equip.AssetId);
             yield return handle;
@@ -162,7 +162,7 @@ namespace Girl
             yield return new WaitForSeconds(3);
             // The original face is restored, the guard is cleared and the bubble is hidden, ready
             // for the next tap.
-            face.sprite = ori;
+            face.sprite = originalFace;
             isPlaying = false;
             dialog.text = "";
             Utility.SetActive(speak, false);

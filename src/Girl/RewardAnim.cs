@@ -32,36 +32,36 @@ namespace Girl
             lifePool = new List<animImg>();
         }
         
-        public void Initialize(RewardType type, Vector3 ori, int count)
+        public void Initialize(RewardType type, Vector3 from, int count)
         {
-            StartCoroutine(PlayAnim(type, ori, count));
+            StartCoroutine(PlayAnim(type, from, count));
         }
 
-        IEnumerator PlayAnim(RewardType type, Vector3 ori, int count)
+        IEnumerator PlayAnim(RewardType type, Vector3 from, int count)
         {
             // The overlay is shown before any icon is spawned under it.
             if(!IsVisible)
                 Show();
-            Image origin=null;
+            Image template=null;
             // At most 30 icons play per call, whatever count is passed.
             count=Mathf.Min(count, 30);
-            int poolCount;
+            int freeCount;
             int played = 0;
             switch (type)
             {
                 case RewardType.Start:
-                    origin = start;
-                    Transform tar=startTarget;
+                    template = start;
+                    Transform target=startTarget;
                     var pool = startPool;
                     // Only the shortfall of free entries is instantiated, so the pool grows to the
                     // largest number of icons in flight at once and never shrinks.
-                    poolCount = pool.Count(f => !f.use);
+                    freeCount = pool.Count(f => !f.use);
 
-                    if (poolCount < count)
+                    if (freeCount < count)
                     {
-                        for (int i = 0; i < count-poolCount; i++)
+                        for (int i = 0; i < count-freeCount; i++)
                         {
-                            var img = Instantiate(origin, Transform);
+                            var img = Instantiate(template, Transform);
                             pool.Add(new animImg{trans=img.transform});
                         }
                     }
@@ -76,17 +76,17 @@ namespace Girl
                             // Marked in use before its tween starts, so a burst started while this
                             // one is still spawning skips this entry.
                             inst.use = true;
-                            inst.trans.position = ori;
+                            inst.trans.position = from;
                             inst.trans.SetActive(true);
                             // The integer Random.Range excludes its maximum, so the scatter offset
                             // is -60 to 59 on each axis.
-                            Vector3 tar1 = inst.trans.position+new Vector3(Random.Range(-60, 60), Random.Range(-60, 60), 0);
+                            Vector3 scatterPos = inst.trans.position+new Vector3(Random.Range(-60, 60), Random.Range(-60, 60), 0);
                             Sequence seq = DOTween.Sequence();
-                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, tar1, 0.6f));
+                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, scatterPos, 0.6f));
                             seq.AppendInterval(0.5f);
-                            // tar.position is read once, when this tween is built, so the icon
+                            // target.position is read once, when this tween is built, so the icon
                             // flies to where the counter was at launch.
-                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, tar.position, 1.5f).OnComplete(() =>
+                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, target.position, 1.5f).OnComplete(() =>
                             {
                                 inst.use = false;
                                 inst.trans.SetActive(false);
@@ -109,16 +109,16 @@ namespace Girl
                     }
                     break;
                 case RewardType.Life:
-                    origin = life;
-                    tar=lifeTarget;
+                    template = life;
+                    target=lifeTarget;
                     pool = lifePool;
-                    poolCount = pool.Count(f => !f.use);
+                    freeCount = pool.Count(f => !f.use);
 
-                    if (poolCount < count)
+                    if (freeCount < count)
                     {
-                        for (int i = 0; i < count-poolCount; i++)
+                        for (int i = 0; i < count-freeCount; i++)
                         {
-                            var img = Instantiate(origin, Transform);
+                            var img = Instantiate(template, Transform);
                             pool.Add(new animImg{trans=img.transform});
                         }
                     }
@@ -131,13 +131,13 @@ namespace Girl
                         {
                             played++;
                             inst.use = true;
-                            inst.trans.position = ori;
+                            inst.trans.position = from;
                             inst.trans.SetActive(true);
-                            Vector3 tar1 = inst.trans.position+new Vector3(Random.Range(-60, 60), Random.Range(-60, 60), 0);
+                            Vector3 scatterPos = inst.trans.position+new Vector3(Random.Range(-60, 60), Random.Range(-60, 60), 0);
                             Sequence seq = DOTween.Sequence();
-                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, tar1, 0.6f));
+                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, scatterPos, 0.6f));
                             seq.AppendInterval(0.5f);
-                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, tar.position, 1.5f).OnComplete(() =>
+                            seq.Append(DOTween.To(() => inst.trans.position, v3 => inst.trans.position = v3, target.position, 1.5f).OnComplete(() =>
                             {
                                 inst.use = false;
                                 inst.trans.SetActive(false);

@@ -48,7 +48,7 @@ namespace Girl
                 RoleInfo.Value.EquipDct = new Dictionary<int, EquipInfo>();
                 // The starting face, cloth and hair pieces are owned and worn from the start, even
                 // if they carry an unlock condition.
-                var equipArr = new int[] { conf.FaceId, conf.ClothId, conf.HairFrontId, conf.HairTailId };
+                var startingEquipIds = new int[] { conf.FaceId, conf.ClothId, conf.HairFrontId, conf.HairTailId };
                 foreach (var item in EquipConfLst)
                 {
                     var equipInfo = new EquipInfo
@@ -63,7 +63,7 @@ namespace Girl
                     };
                     // A starting id listed here also overrides an unlock condition in its config
                     // row.
-                    if(equipArr.Contains(item.Id))
+                    if(startingEquipIds.Contains(item.Id))
                     {
                         equipInfo.isUnlook = true;
                         equipInfo.isEquipped = true;
@@ -110,16 +110,16 @@ namespace Girl
             if(RoleInfo.Value.EquipDct.Count > EquipConfLst.Count)
             {
                 List<int> removeKeys = new List<int>();
-                foreach (var conf in RoleInfo.Value.EquipDct)
+                foreach (var entry in RoleInfo.Value.EquipDct)
                 {
-                    if (EquipConfLst.FirstOrDefault(i => i.Id == conf.Key) == null)
+                    if (EquipConfLst.FirstOrDefault(i => i.Id == entry.Key) == null)
                     {
-                        removeKeys.Add(conf.Key);
+                        removeKeys.Add(entry.Key);
                     }
                 }
-                foreach(var item in removeKeys)
+                foreach(var key in removeKeys)
                 {
-                    RoleInfo.Value.EquipDct.Remove(item);
+                    RoleInfo.Value.EquipDct.Remove(key);
                 }
             }
 
@@ -385,18 +385,18 @@ namespace Girl
             // get dots.
             countdownTimer = RegisterTimer(0, 1, _ =>
             {
-                bool hasAnyBuy = false;
-                bool hasAnyUpgrade = false;
+                bool canBuy = false;
+                bool canUpgrade = false;
                 foreach (var info in RoleInfo.Value.EquipDct.Values)
                 {
                     if (info.ConfData.SeriesId == 0)
                     {
-                        hasAnyBuy = info.isUnlook && !info.isBuy && !(info.ConfData.BuyCost > player.PlayerInfo.Value.Start);
-                        Game.RedDotSystem.HandleEvent(hasAnyBuy, RedDotType.NotifyEquipBuy + info.Id, 0);
+                        canBuy = info.isUnlook && !info.isBuy && !(info.ConfData.BuyCost > player.PlayerInfo.Value.Start);
+                        Game.RedDotSystem.HandleEvent(canBuy, RedDotType.NotifyEquipBuy + info.Id, 0);
                         if (info.isBuy)
                         {
-                            hasAnyUpgrade = (info.ConfData.BuyCost + info.ConfData.UpgradeCost * info.Level) <= player.PlayerInfo.Value.Start;
-                            Game.RedDotSystem.HandleEvent(hasAnyUpgrade, RedDotType.NotifyEquipUpgrade + info.Id, 0);
+                            canUpgrade = (info.ConfData.BuyCost + info.ConfData.UpgradeCost * info.Level) <= player.PlayerInfo.Value.Start;
+                            Game.RedDotSystem.HandleEvent(canUpgrade, RedDotType.NotifyEquipUpgrade + info.Id, 0);
                         }
                     }
                 }

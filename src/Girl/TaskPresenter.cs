@@ -83,7 +83,7 @@ namespace Girl
                 return;
             }
 
-            EventHandler<GameEventArgs> OnHandler = (s, o) =>
+            EventHandler<GameEventArgs> countHandler = (s, o) =>
             {
                 // Stops counting at the target, so extra events cannot push Count past
                 // confData.Count.
@@ -102,8 +102,8 @@ namespace Girl
                 TaskInfo.Save();
             };
 
-            taskTriggerCBs.Add(new EventHandlerCache(eventId, OnHandler));
-            Game.EventManager.Subscribe(eventId, OnHandler);
+            taskTriggerCBs.Add(new EventHandlerCache(eventId, countHandler));
+            Game.EventManager.Subscribe(eventId, countHandler);
         }
 
         public bool TryGetTaskReward(int taskId, bool isAd, out string error)

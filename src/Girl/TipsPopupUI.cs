@@ -26,59 +26,59 @@ namespace Girl
             pool = new List<Animation>();
         }
 
-        public void Initialize(RewardType reward, int content)
+        public void Initialize(RewardType reward, int amount)
         {
-            StartCoroutine(Animation(reward, content));
+            StartCoroutine(PlayTip(reward, amount));
         }
 
-        private IEnumerator Animation(RewardType reward, int content)
+        private IEnumerator PlayTip(RewardType reward, int amount)
         {
             // Waits until shown, since Initialize may be called before the window is visible.
             yield return new WaitUntil(() => IsVisible);
             // Only a finished animation is reused; otherwise a new copy joins the pool, so the
             // pool grows to the peak number playing together.
-            var tmp = pool.FirstOrDefault(i => !i.isPlaying);
-            if (tmp == null)
+            var popup = pool.FirstOrDefault(i => !i.isPlaying);
+            if (popup == null)
             {
-                tmp = Instantiate(tips, panel);
-                pool.Add(tmp);
+                popup = Instantiate(tips, panel);
+                pool.Add(popup);
             }
 
-            string str = "";
+            string label = "";
             switch (reward)
             {
                 case RewardType.Start:
-                    str = "";
+                    label = "";
                     break;
                 case RewardType.Life:
-                    str = "";
+                    label = "";
                     break;
                 case RewardType.EQ:
-                    str = "情商";
+                    label = "情商";
                     break;
                 case RewardType.Charm:
-                    str = "魅力";
+                    label = "魅力";
                     break;
                 case RewardType.IQ:
-                    str = "知识";
+                    label = "知识";
                     break;
                 case RewardType.Love:
-                    str = "好感";
+                    label = "好感";
                     break;
                 case RewardType.Stamina:
-                    str = "体力";
+                    label = "体力";
                     break;
             }
 
             // Positive amounts get an explicit "+", negative ones keep their own sign.
-            tmp.transform.Find<Text>("Text").text = str + "" + (content > 0 ? "+" + content.ToString() : content.ToString());
+            popup.transform.Find<Text>("Text").text = label + "" + (amount > 0 ? "+" + amount.ToString() : amount.ToString());
             // Life and Start use icons instead of a text label.
-            tmp.transform.Find<Image>("xin").SetActive(reward == RewardType.Life);
-            tmp.transform.Find<Image>("start").SetActive(reward == RewardType.Start);
-            tmp.SetActive(true);
-            tmp.Play();
+            popup.transform.Find<Image>("xin").SetActive(reward == RewardType.Life);
+            popup.transform.Find<Image>("start").SetActive(reward == RewardType.Start);
+            popup.SetActive(true);
+            popup.Play();
 
-            yield return new WaitUntil(() => !tmp.isPlaying);
+            yield return new WaitUntil(() => !popup.isPlaying);
             // Only the last pop-up to finish hides the pool and closes the window.
             if (!pool.Any(i => i.isPlaying))
             {

@@ -30,10 +30,10 @@ namespace Girl
 
         public void Initialize(string content)
         {
-            StartCoroutine(Animation(content));
+            StartCoroutine(PlayTip(content));
         }
 
-        private IEnumerator Animation(string content)
+        private IEnumerator PlayTip(string content)
         {
             yield return new WaitUntil(() => IsVisible);
             // A sixth warning while five play is dropped, not queued.
@@ -49,19 +49,19 @@ namespace Girl
                 yield break;
             }
 
-            var tmp = pool.FirstOrDefault(i => !i.isPlaying);
-            if (tmp == null)
+            var popup = pool.FirstOrDefault(i => !i.isPlaying);
+            if (popup == null)
             {
-                tmp = Instantiate(tips, panel);
-                pool.Add(tmp);
+                popup = Instantiate(tips, panel);
+                pool.Add(popup);
             }
 
-            tmp.transform.Find<Text>("Text").text = content;
+            popup.transform.Find<Text>("Text").text = content;
             tipsCache.Add(content);
-            tmp.SetActive(true);
-            tmp.Play();
+            popup.SetActive(true);
+            popup.Play();
 
-            yield return new WaitUntil(() => !tmp.isPlaying);
+            yield return new WaitUntil(() => !popup.isPlaying);
             // The last finishing pop-up resets the batch: hides all, forgets shown messages and
             // closes.
             if (!pool.Any(i => i.isPlaying))
