@@ -204,10 +204,7 @@ namespace Girl
                 {
                     StartCoroutine(RefreshFurnitureItem(furnitureDct[info.Id], info));
                     // RemoveRedDot took the dots when the closet closed, so they go back here.
-                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id].Find("Unlocked"), RedDotType.NotifyFurnitureUpgrade + info.Id);
-                    Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], RedDotType.NotifyFurnitureUnlock + info.Id);
-                    if (!info.isBuy)
-                        Game.RedDotSystem.AddRedDot(furnitureDct[info.Id], RedDotType.NotifyFurnitureBuy + info.Id);
+                    AddFurnitureRedDots(furnitureDct[info.Id], info);
                     continue;
                 }
 
@@ -253,12 +250,8 @@ namespace Girl
                     furnitureDct.Add(info.Id, item);
 
                     // Furniture red dots are added here and when an existing node is refreshed,
-                    // not in InitRedDot. The key is a fixed prefix plus the id, e.g. "升级家具" + 12.
-                    Game.RedDotSystem.AddRedDot(item.Find("Unlocked"), RedDotType.NotifyFurnitureUpgrade + info.Id); // 衣柜升级家具红点
-                    Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureUnlock + info.Id); // 衣柜解锁家具红点
-                    // The buy dot is added only for furniture not yet bought.
-                    if (!info.isBuy)
-                        Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureBuy + info.Id); // 衣柜买家具红点
+                    // not in InitRedDot.
+                    AddFurnitureRedDots(item, info);
                 }
             }
 
@@ -280,6 +273,18 @@ namespace Girl
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The key is a fixed prefix plus the id, e.g. "升级家具" + 12.
+        /// </summary>
+        private void AddFurnitureRedDots(Transform item, DecorationInfo info)
+        {
+            Game.RedDotSystem.AddRedDot(item.Find("Unlocked"), RedDotType.NotifyFurnitureUpgrade + info.Id); // 衣柜升级家具红点
+            Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureUnlock + info.Id); // 衣柜解锁家具红点
+            // The buy dot is added only for furniture not yet bought.
+            if (!info.isBuy)
+                Game.RedDotSystem.AddRedDot(item, RedDotType.NotifyFurnitureBuy + info.Id); // 衣柜买家具红点
         }
 
         /// <summary>
