@@ -299,7 +299,7 @@ namespace Girl
             {
                 FurnitureInfo.Value.FurnitureDct[furnitureId].isBuy = FurnitureInfo.Value.FurnitureDct[decoConf.SeriesId].isBuy;
             }
-            Game.RedDotSystem.PublishEvent($"解锁家具{decoConf.SeriesId.ToString()}", on: true);
+            Game.RedDotSystem.PublishEvent(RedDotType.NotifyFurnitureUnlock + decoConf.SeriesId, on: true);
             FurnitureInfo.Save();
             return true;
         }
@@ -364,13 +364,13 @@ namespace Girl
                     if (item.ConfData.SeriesId == 0)
                     {
                         canBuy = item.isUnlook && !item.isBuy && item.ConfData.BuyCost <= playerPresenter.PlayerInfo.Value.Start;
-                        Game.RedDotSystem.HandleEvent(canBuy, $"买家具{item.Id.ToString()}");
+                        Game.RedDotSystem.HandleEvent(canBuy, RedDotType.NotifyFurnitureBuy + item.Id);
                         if (item.isBuy)
                         {
                             // This uses the same price formula as TryUpgradeFurniture, so the dot
                             // matches what an upgrade would cost.
                             canUpgrade = item.ConfData.BuyCost + item.ConfData.UpgradeCost * item.Level <= playerPresenter.PlayerInfo.Value.Start;
-                            Game.RedDotSystem.HandleEvent(canUpgrade, $"升级家具{item.Id.ToString()}");
+                            Game.RedDotSystem.HandleEvent(canUpgrade, RedDotType.NotifyFurnitureUpgrade + item.Id);
                         }
                     }
                 }
